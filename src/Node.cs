@@ -95,7 +95,7 @@ public class Node : MonoBehaviour, Triggerable {
         }
     }
 
-    public void RecalculateEdges(bool active) {
+    public void RecalculateEdges(bool active = true) {
         // Asking for active on a disabled node does nothing. Reconnecting disconnects each
         // boundary first, then connects it again.
         if(active && isActiveAndEnabled) {
