@@ -1,4 +1,3 @@
-using System;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
@@ -7,7 +6,8 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// Builds scene objects as a loaded scene would hold them, on a fresh host for each test.
+/// A fresh host for each test; scene objects are built with the example's builders, as a loaded
+/// scene would hold them.
 /// </summary>
 public abstract class World
 {
@@ -18,28 +18,10 @@ public abstract class World
 		Boundary.EndLevel();
 	}
 
-	/// <summary>An inactive object, so fields can be set before Awake; Activate wakes it.</summary>
-	public static GameObject Make(string name, Transform parent = null, Vector3 position = default)
-	{
-		var go = new GameObject(name);
-		go.SetActive(false);
-		if (parent != null) go.transform.SetParent(parent);
-		go.transform.position = position;
-		return go;
-	}
+	/// <summary>An inactive root (or a child, active under it): set fields, then activate.</summary>
+	public static GameObject Make(string name, Transform parent = null, Vector3 position = default) => Opening.Make(name, parent, position);
 
-	/// <summary>A node at pos: a centre child, then a boundary half a unit out on each side.</summary>
-	public static Node MakeNode(Vector3 pos, Transform parent = null)
-	{
-		GameObject go = Make("Node", parent, pos);
-		Make("Center", go.transform, pos).SetActive(true);
-		foreach (Vector3 d in new[] { Vector3.right, Vector3.left, Vector3.forward, Vector3.back }) {
-			GameObject b = Make("Boundary", go.transform, pos + d * 0.5f);
-			b.AddComponent<Boundary>();
-			b.SetActive(true);
-		}
-		return go.AddComponent<Node>();
-	}
+	public static Node MakeNode(Vector3 pos, Transform parent = null) => Opening.MakeNode("Node " + pos, parent, pos);
 
 	public static void Set(object target, string field, object value) =>
 		target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
