@@ -16,6 +16,7 @@ public static class Opening
 
 	public static uiController ui;
 	public static GlobalController global;
+	public static GameController game;
 	public static Dictionary<Vector2Int, Node> nodes = new Dictionary<Vector2Int, Node>();
 
 	public struct Vector2Int
@@ -120,6 +121,7 @@ public static class Opening
 		GameObject root = Make("StartScene");
 		global = Make("GlobalController", root.transform).AddComponent<GlobalController>();
 		Make("TerrainManager", root.transform).AddComponent<TerrainManager>();
+		Make("FXMachine", root.transform).AddComponent<FXMachine>();
 		SoundManager sound = Make("SoundManager", root.transform).AddComponent<SoundManager>();
 		sound.soundGroupings = new[] { new SoundManager.SoundGrouping {
 			name = "SFX",
@@ -181,7 +183,7 @@ public static class Opening
 		camera.orthographicSize = CAMERA_SIZE;
 
 		Light light = Make("Light", root.transform, new Vector3(1, 3, 0.5f)).AddComponent<Light>();
-		GameController game = Make("GameController", root.transform).AddComponent<GameController>();
+		game = Make("GameController", root.transform).AddComponent<GameController>();
 		game.allLights = new[] { light };
 
 		MusicManager music = Make("MusicManager", root.transform).AddComponent<MusicManager>();

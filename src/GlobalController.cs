@@ -243,7 +243,8 @@ public class GlobalController : MonoBehaviour
     /// <summary>
     /// Maps a build index to its world and position within that world, with index 0 taken by the
     /// start screen and one cutscene slot before each world. E.g. with worlds of 4 and 5 levels,
-    /// index 7 gives world 1, levelNum 0. Returns default when the index is past the last world.
+    /// index 7 gives world 1, levelNum 0. Returns default when the index is past the last world or
+    /// is a world's slot or the start screen.
     /// </summary>
     public static LevelInfo GetLevelInfo(int levelNum)
     {
@@ -252,6 +253,7 @@ public class GlobalController : MonoBehaviour
         for (byte i = 0; i < gameData.levelData.Length; i++)
         {
             levelNum--; //take off an extra one for the world cutscene
+            if (levelNum < 0) break; // a loading or cutscene slot, or the start screen, is no level
             if (levelNum >= gameData.levelData[i].levelNames.Length)
             {
                 levelNum -= gameData.levelData[i].levelNames.Length;

@@ -8,7 +8,7 @@ public class SelectLevel : MonoBehaviour
     private byte levelNum;
 
     /// <summary>
-    /// Level number is stored but nothing shown here reads it.
+    /// Stores the level that GoToMyLevel loads.
     /// </summary>
     public void SetLevelNumber(byte levelNum)
     {
@@ -18,6 +18,7 @@ public class SelectLevel : MonoBehaviour
     public void GoToMyLevel()
     {
         Debug.Log("Go to my level");
+        GlobalController.LoadLevel(levelNum);
     }
 
 

@@ -190,10 +190,12 @@ public class uiController : MonoBehaviour
     }
 
     public void PauseCutscene () {
+        CutsceneManager.SetPaused(true);
         
     }
 
     public void UnpauseCutscene () {
+        CutsceneManager.SetPaused(false);
 
     }
 

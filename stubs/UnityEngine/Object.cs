@@ -260,7 +260,8 @@ namespace UnityEngine
 			try {
 				m.Invoke(this, args);
 			} catch (TargetInvocationException e) {
-				System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+				// As in Unity, a script's exception is logged and the frame goes on.
+				Debug.LogError(e.InnerException);
 			}
 			return true;
 		}
