@@ -17,6 +17,7 @@ public static class Opening
 	public static uiController ui;
 	public static GlobalController global;
 	public static GameController game;
+	public static PoolManager pool;
 	public static Dictionary<Vector2Int, Node> nodes = new Dictionary<Vector2Int, Node>();
 
 	public struct Vector2Int
@@ -190,7 +191,7 @@ public static class Opening
 		music.audioSourcePrefab = sourcePrefab;
 		music.defaultTrack = new MusicManager.MusicTrack { name = "Theme", attackClip = Host.MakeClip("ThemeAttack", 2), loopClip = Host.MakeClip("ThemeLoop", 8) };
 
-		PoolManager pool = Make("PoolManager", root.transform).AddComponent<PoolManager>();
+		pool = Make("PoolManager", root.transform).AddComponent<PoolManager>();
 		pool.objectsInPool = new[] { sourcePrefab, Make("ClickWalk", prefabs.transform), Make("ClickFail", prefabs.transform), Make("ClickWait", prefabs.transform) };
 		pool.poolSizes = new byte[] { 4, 2, 2, 2 };
 

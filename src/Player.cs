@@ -338,12 +338,12 @@ public class Player : MonoBehaviour, NodeOccupier {
 	}
 
     /// <summary>
-    /// Called when the occupied node is disabled. Still on the departure node: lurch onto the
-    /// target. Past halfway: fall back to the previous node. Otherwise currentNode is cleared and
+    /// Called when the occupied node is disabled. Still on the departure node with a target: lurch
+    /// onto the target. Past halfway: fall back to the previous node. Otherwise currentNode is cleared and
     /// Update finds a node by position. Always returns null as the node's new occupant.
     /// </summary>
     public GameObject NodeRemoved() {
-        if(this.currentNode == this.previousNode) {
+        if(this.currentNode == this.previousNode && this.targetNode) {
             this.animationController.SetTrigger(STUMBLE_FORWARD_ANIM_NAME);
             this.stumbling = true;
             this.targetNode.SetOccupiedBy(this.gameObject);

@@ -60,9 +60,48 @@ public abstract class World
 
 	public static Node MakeNode(Vector3 pos, Transform parent = null) => Opening.MakeNode("Node " + pos, parent, pos);
 
+	/// <summary>Active nodes at the given places, under one root, joined from the next frame.</summary>
+	public static Node[] Grid(params Vector3[] places)
+	{
+		GameObject root = Make("Grid");
+		Node[] nodes = Array.ConvertAll(places, p => MakeNode(p, root.transform));
+		root.SetActive(true);
+		return nodes;
+	}
+
+	/// <summary>A Trigger on the node that, pressed again and released, reaches a Recorder.</summary>
+	public static Recorder Record(Node node)
+	{
+		GameObject go = Make("Recorder");
+		Recorder recorder = go.AddComponent<Recorder>();
+		node.trigger = Make("Button", node.transform, node.transform.position).AddComponent<Trigger>();
+		node.trigger.triggeredObjects.Add(go);
+		node.trigger.triggersMultiple = node.trigger.untrigger = true;
+		go.SetActive(true);
+		return recorder;
+	}
+
+	/// <summary>A press and release of the pointer over a world point, through the level's camera.</summary>
+	public static void ClickAt(Vector3 world)
+	{
+		Vector3 p = Opening.ScreenPoint(world);
+		Host.SetPointer(p.x, p.y, true);
+		Host.Frame();
+		Host.SetPointer(p.x, p.y, false);
+		Host.Frame();
+	}
+
 	public static void Set(object target, string field, object value) =>
 		target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
 
 	public static T Get<T>(object target, string field) =>
 		(T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
+}
+
+/// <summary>A target that notes each Trigger ("T") and Untrigger ("U") it receives.</summary>
+public class Recorder : MonoBehaviour, Triggerable
+{
+	public List<string> calls = new List<string>();
+	public void Trigger(GameObject triggeredBy) => calls.Add("T");
+	public void Untrigger(GameObject triggeredBy) => calls.Add("U");
 }

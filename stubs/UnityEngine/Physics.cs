@@ -30,17 +30,16 @@ namespace UnityEngine
 
 		public override Bounds bounds => Physics.Enclose(Corners());
 
-		/// <summary>Slab test in the box's own space; a sphere cast grows the box by the radius.</summary>
+		/// <summary>A ray: slab test in the box's own space. A sphere: the first distance along the ray at which the sphere touches the box.</summary>
 		internal override bool Cast(Ray ray, float radius, out float distance)
 		{
+			distance = 0;
+			if (radius > 0) return SphereCast(ray, radius, out distance);
 			Vector3 o = transform.InverseTransformPoint(ray.origin);
 			Vector3 d = transform.InverseTransformPoint(ray.origin + ray.direction) - o;
-			Vector3 scale = transform.lossyScale;
 			float tMin = 0, tMax = float.PositiveInfinity;
-			distance = 0;
 			for (int a = 0; a < 3; a++) {
-				float half = size[a] / 2 + radius / Math.Abs(scale[a]);
-				float lo = center[a] - half, hi = center[a] + half;
+				float lo = center[a] - size[a] / 2, hi = center[a] + size[a] / 2;
 				if (Math.Abs(d[a]) < 1e-9f) {
 					if (o[a] < lo || o[a] > hi) return false;
 					continue;
@@ -51,6 +50,41 @@ namespace UnityEngine
 				if (tMin > tMax) return false;
 			}
 			distance = tMin;
+			return true;
+		}
+
+		/// <summary>World distance from a point to the box (measured in the box's scaled axes).</summary>
+		float DistanceTo(Vector3 p)
+		{
+			Vector3 local = transform.InverseTransformPoint(p) - center, scale = transform.lossyScale, gap = Vector3.zero;
+			for (int a = 0; a < 3; a++) {
+				float half = size[a] / 2;
+				float outside = Math.Max(0, Math.Abs(local[a]) - half);
+				gap[a] = outside * Math.Abs(scale[a]);
+			}
+			return gap.magnitude;
+		}
+
+		bool SphereCast(Ray ray, float radius, out float distance)
+		{
+			// The distance from a point moving along the ray to a box is convex in the distance
+			// travelled: find its least value, then the first point within the radius before it.
+			float lo = 0, hi = (bounds.center - ray.origin).magnitude + bounds.extents.magnitude + radius;
+			for (int i = 0; i < 100; i++) {
+				float m1 = lo + (hi - lo) / 3, m2 = hi - (hi - lo) / 3;
+				if (DistanceTo(ray.GetPoint(m1)) <= DistanceTo(ray.GetPoint(m2))) hi = m2; else lo = m1;
+			}
+			float nearest = (lo + hi) / 2;
+			distance = 0;
+			if (DistanceTo(ray.GetPoint(nearest)) > radius) return false;
+			if (DistanceTo(ray.origin) <= radius) return true;
+			lo = 0;
+			hi = nearest;
+			for (int i = 0; i < 60; i++) {
+				float mid = (lo + hi) / 2;
+				if (DistanceTo(ray.GetPoint(mid)) <= radius) hi = mid; else lo = mid;
+			}
+			distance = hi;
 			return true;
 		}
 	}
