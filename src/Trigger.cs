@@ -89,9 +89,9 @@ public class Trigger : MonoBehaviour, Triggerable {
 
     void Triggerable.Trigger(GameObject triggeredBy)
     {
-        // Presses that arrive while a delay or repeat is pending are dropped, which also stops a
-        // repeating trigger from being turned off mid-cycle.
-        if (timer > 0) return; //Extra triggerings between the delay and timer securities don't need to trigger
+        // Presses that arrive while a delay is pending are dropped; a press on a triggersMultiple
+        // button while it repeats goes through, so it can turn the repeat off.
+        if (timer > 0 && !(repeatableIsTriggered && triggersMultiple)) return; //Extra triggerings between the delay and timer securities don't need to trigger
 
         timer = delay;
         this.triggeredBy = triggeredBy;

@@ -75,8 +75,9 @@ public class TriggeredObject : MonoBehaviour, Triggerable {
 			animator = GetComponentInChildren<Animator>();
 		}
 		
-		// Includes Triggerables on this object itself, not only on its children.
-		childTriggerables = GetComponentsInChildren<Triggerable>();
+		// Includes other Triggerables on this object, not only on its children, but never this one,
+		// which would trigger itself without end.
+		childTriggerables = System.Array.FindAll(GetComponentsInChildren<Triggerable>(), t => t != (Triggerable)this);
 		triggerables = new Triggerable[objectsToTrigger.Length];
 		for (byte i = 0; i < objectsToTrigger.Length; i ++) {
 			triggerables[i] = objectsToTrigger[i].GetComponent<Triggerable>();
@@ -208,8 +209,9 @@ public class TriggeredObject : MonoBehaviour, Triggerable {
 		// acts on every third trigger.
 		count = (byte)((count + 1) % modularity);
 		if (count == 0){
+            // Set before the delay check, so a delayed Activate knows which way it goes.
+            isUntriggering = false;
             if (delay == 0) {
-                isUntriggering = false;
                 Activate();
             } else {
                 delayTimer = delay;
@@ -227,8 +229,8 @@ public class TriggeredObject : MonoBehaviour, Triggerable {
 			if (count == modularity-1){
                 // delayOnUntrigger false makes untriggering immediate even when triggering is
                 // delayed.
+                isUntriggering = true;
                 if (delay == 0 || !delayOnUntrigger) {
-                    isUntriggering = true;
                     Activate();
                 } else {
                     delayTimer = delay;
