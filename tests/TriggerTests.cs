@@ -262,4 +262,88 @@ public class TriggerTests : World
 		Host.Frames(16);
 		Assert.Equal(received, string.Concat(target.calls));
 	}
+
+	[Theory]
+	[InlineData(false, "TU")]
+	[InlineData(true, "UT")]
+	public void TriggerOnAwakeFollowsEnablingAndDisabling(bool invert, string received)
+	{
+		Recorder target = MakeRecorder();
+		GameObject go = Make("Source");
+		TriggerOnAwake source = go.AddComponent<TriggerOnAwake>();
+		source.triggeredObjects = new[] { target.gameObject };
+		source.invert = invert;
+		go.SetActive(true);
+		Host.Frames(3);
+		go.SetActive(false);
+		Assert.Equal(received, string.Concat(target.calls));
+	}
+
+	[Fact]
+	public void TriggerOnOccupyFiresWhenItsOccupierComesAndGoes()
+	{
+		Node[] row = Grid(new Vector3(0, 0, 0));
+		Recorder target = MakeRecorder();
+		GameObject rock = Make("Rock");
+		TriggerOnOccupy source = Make("Source").AddComponent<TriggerOnOccupy>();
+		(source.node, source.occupier, source.triggeredObjects) = (row[0], rock, new[] { target.gameObject });
+		row[0].SetOccupiedBy(Make("Other"));
+		source.gameObject.SetActive(true);
+		Host.Frames(2);
+		row[0].SetOccupiedBy(rock);
+		Host.Frames(3);
+		row[0].SetOccupiedBy(null);
+		Host.Frames(3);
+		Assert.Equal("TU", string.Concat(target.calls));
+	}
+
+	[Fact]
+	public void TriggerOnPathCompleteFiresWhenThePathAppearsAndIsLost()
+	{
+		Node[] row = Grid(new Vector3(0, 0, 0), new Vector3(1, 0, 0), new Vector3(2, 0, 0));
+		Recorder target = MakeRecorder();
+		TriggerOnPathComplete source = Make("Source").AddComponent<TriggerOnPathComplete>();
+		(source.firstNode, source.secondNode, source.triggeredObjects) = (row[0], row[2], new[] { target.gameObject });
+		source.gameObject.SetActive(true);
+		Host.Frames(3);
+		row[1].gameObject.SetActive(false);
+		Host.Frames(3);
+		Assert.Equal("TU", string.Concat(target.calls));
+	}
+
+	[Fact]
+	public void TriggerOnPositionFiresOnArrivingAndLeaving()
+	{
+		Recorder target = MakeRecorder();
+		GameObject go = Make("Mover", null, new Vector3(1, 0, 0));
+		TriggerOnPosition source = go.AddComponent<TriggerOnPosition>();
+		source.relativePositions.Add(new Vector3(3, 0, 0));
+		source.objectsToTrigger = new[] { target.gameObject };
+		go.SetActive(true);
+		Host.Frames(2);
+		go.transform.position = new Vector3(2, 0, 0);
+		Host.Frames(2);
+		go.transform.position = new Vector3(3, 0, 0);
+		Host.Frames(2);
+		go.transform.position = new Vector3(1, 0, 0);
+		Host.Frame();
+		Assert.Equal("UTUT", string.Concat(target.calls));
+	}
+
+	[Fact]
+	public void TriggerOnShadowTriggersOnEachChange()
+	{
+		Recorder target = MakeRecorder();
+		Light light = Make("Light", null, new Vector3(0, 1, 0)).AddComponent<Light>();
+		light.gameObject.SetActive(true);
+		TriggerOnShadow source = Make("Source").AddComponent<TriggerOnShadow>();
+		(source.lights, source.toTrigger) = (new[] { light.gameObject }, new[] { target.gameObject });
+		source.gameObject.SetActive(true);
+		Host.Frames(3);
+		light.enabled = false;
+		Host.Frames(3);
+		light.enabled = true;
+		Host.Frames(3);
+		Assert.Equal("TT", string.Concat(target.calls));
+	}
 }
