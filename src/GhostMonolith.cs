@@ -19,7 +19,7 @@ public class GhostMonolith : MonoBehaviour {
 		numChildren = (byte)transform.childCount;
 		nodes = new Node[numChildren][];
 		for (byte i = 0; i < numChildren; i++) {
-			nodes[i] = transform.GetChild(i).GetComponentsInChildren<Node>();
+			nodes[i] = transform.GetChild(i).GetComponentsInChildren<Node>(true);
 		}
 	}
 

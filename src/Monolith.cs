@@ -22,7 +22,7 @@ public class Monolith : MonoBehaviour {
 		numChildren = (byte)transform.childCount;
 		nodes = new Node[numChildren][];
 		for (byte i = 0; i < numChildren; i++) {
-			nodes[i] = transform.GetChild(i).GetComponentsInChildren<Node>();
+			nodes[i] = transform.GetChild(i).GetComponentsInChildren<Node>(true);
 		}
 	}
 
