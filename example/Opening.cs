@@ -193,7 +193,7 @@ public static class Opening
 
 		pool = Make("PoolManager", root.transform).AddComponent<PoolManager>();
 		pool.objectsInPool = new[] { sourcePrefab, Make("ClickWalk", prefabs.transform), Make("ClickFail", prefabs.transform), Make("ClickWait", prefabs.transform) };
-		pool.poolSizes = new byte[] { 4, 8, 8, 8 };
+		pool.poolSizes = new byte[] { 8, 8, 8, 8 };
 
 		nodes.Clear();
 		GameObject grid = Make("Grid", root.transform);
