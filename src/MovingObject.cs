@@ -56,6 +56,8 @@ public class MovingObject : Shaker, Triggerable {
 				myPos += Vector3.Normalize(targetPos - myPos) * movement;				
 			} else {
 				myPos = targetPos;
+				// Placed before the edges are rebuilt, so the nodes join where they arrived.
+				objectToMove.transform.localPosition = myPos;
 				for(int i=0; i<nodes.Count; i++) {
 					nodes[i].RecalculateEdges();	// Changes occupy state
 				}

@@ -38,7 +38,7 @@ public class RotatingObject : MonoBehaviour, Triggerable {
       float amt = speed * Time.deltaTime;
       float leftToMove = rotateAmount - amountRotated;
       // Last step is clamped so the total is exactly rotateAmount; end sound, loop stop and
-      // pingPong flip happen only here.
+      // pingPong flip happen only then.
       if(amt >= leftToMove) {
         amt = leftToMove;
         for (byte i = 0; i < nodes.Count; i++)
@@ -46,11 +46,12 @@ public class RotatingObject : MonoBehaviour, Triggerable {
         SoundManager.PlaySound(endSound, -1f, 1f, 0f);
         if(duringSource)
           duringSource.loop = false;
-        if(pingPong)
-          clockwise = !clockwise;
       }
       objectToMove.transform.Rotate(RealDraggableRotate.GetRotationAngle(axis), (clockwise ? -1 : 1) * amt);
       amountRotated += amt;
+      // The last step still turns the old way; only then does pingPong flip the direction.
+      if(pingPong && amt == leftToMove)
+        clockwise = !clockwise;
     }
 
     if(duringSource && !duringSource.isPlaying)
