@@ -39,6 +39,10 @@ namespace UnityEngine
 			if (go) go.transform.root.gameObject.keptOnLoad = true;
 		}
 
+		/// <summary>Every component of the type on an active object.</summary>
+		public static T[] FindObjectsOfType<T>() where T : Object =>
+			Host.objects.Where(o => o.activeInHierarchy).SelectMany(o => o.GetComponents<T>()).ToArray();
+
 		internal Object MemberwiseCopy() => (Object)MemberwiseClone();
 
 		/// <summary>Clones a GameObject (or a component's GameObject) with its children and components.</summary>
