@@ -192,7 +192,7 @@ namespace UnityEngine
 		internal static int width = 800, height = 600;
 	}
 
-	public enum KeyCode { None, UpArrow, DownArrow, RightArrow, LeftArrow, Space, Return, Escape }
+	public enum KeyCode { None, UpArrow, DownArrow, RightArrow, LeftArrow }
 
 	public static class Input
 	{
@@ -222,8 +222,8 @@ namespace UnityEngine
 		}
 
 		public static bool GetMouseButton(int button) => button == 0 && mouseNow;
-		public static bool GetMouseButtonDown(int button) => button == 0 && mouseNow && !mouseWas;
-		public static bool GetMouseButtonUp(int button) => button == 0 && !mouseNow && mouseWas;
+		internal static bool GetMouseButtonDown(int button) => button == 0 && mouseNow && !mouseWas;
+		internal static bool GetMouseButtonUp(int button) => button == 0 && !mouseNow && mouseWas;
 		public static bool GetKey(KeyCode key) => now.Contains(key);
 		public static bool GetKeyDown(KeyCode key) => now.Contains(key) && !was.Contains(key);
 		public static bool GetKeyUp(KeyCode key) => !now.Contains(key) && was.Contains(key);
@@ -240,7 +240,6 @@ namespace UnityEngine
 		static readonly Dictionary<string, int> ints = new Dictionary<string, int>();
 		public static int GetInt(string key, int defaultValue = 0) => ints.TryGetValue(key, out int v) ? v : defaultValue;
 		public static void SetInt(string key, int value) { ints[key] = value; }
-		public static bool HasKey(string key) => ints.ContainsKey(key);
 		public static void DeleteAll() => ints.Clear();
 	}
 
@@ -302,15 +301,12 @@ namespace UnityEngine.SceneManagement
 
 namespace UnityEngine.Analytics
 {
-	public enum AnalyticsResult { Ok }
-
 	/// <summary>Stand-in for the analytics service: writes the event to the console, sends nothing.</summary>
 	public static class Analytics
 	{
-		public static AnalyticsResult CustomEvent(string eventName, System.Collections.Generic.IDictionary<string, object> data)
+		public static void CustomEvent(string eventName, System.Collections.Generic.IDictionary<string, object> data)
 		{
 			Console.WriteLine("Analytics: " + eventName + " " + string.Join(", ", data.Select(p => p.Key + "=" + p.Value)));
-			return AnalyticsResult.Ok;
 		}
 	}
 }

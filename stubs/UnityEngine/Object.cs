@@ -84,7 +84,6 @@ namespace UnityEngine
 		internal bool keptOnLoad;
 		bool activeSelfFlag = true;
 		public string tag = "Untagged";
-		public int layer;
 
 		public GameObject(string name = "GameObject") : this(name, Array.Empty<Type>()) { }
 
@@ -160,7 +159,7 @@ namespace UnityEngine
 		}
 
 		public T GetComponent<T>() => (T)(object)components.FirstOrDefault(c => c is T && !c.destroyed);
-		public T[] GetComponents<T>() => components.Where(c => c is T && !c.destroyed).Cast<T>().ToArray();
+		internal T[] GetComponents<T>() => components.Where(c => c is T && !c.destroyed).Cast<T>().ToArray();
 
 		public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
 
@@ -183,8 +182,7 @@ namespace UnityEngine
 		{
 			var t = (Transform)source.transform.MemberwiseCopy();
 			t.children = new List<Transform>();
-			var clone = new GameObject(source.name, t) { tag = source.tag, layer = source.layer, activeSelfFlag = source.activeSelfFlag };
-			clone.activeSelfFlag = false;
+			var clone = new GameObject(source.name, t) { tag = source.tag, activeSelfFlag = false };
 			t.parent_ = null;
 			if (parent != null) {
 				t.parent_ = parent;
@@ -301,10 +299,7 @@ namespace UnityEngine
 		internal void CallDisable() => SendMessageIfPresent("OnDisable");
 	}
 
-	public class MonoBehaviour : Behaviour
-	{
-		public static void print(object message) => Debug.Log(message);
-	}
+	public class MonoBehaviour : Behaviour { }
 
 	public class Transform : Component, IEnumerable
 	{
@@ -367,7 +362,6 @@ namespace UnityEngine
 		}
 
 		public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-		public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
 		public Vector3 lossyScale => parent == null ? localScale : Vector3.Scale(parent.lossyScale, localScale);
 		public Vector3 up => rotation * Vector3.up;
 		public Vector3 right => rotation * Vector3.right;
@@ -376,15 +370,15 @@ namespace UnityEngine
 		/// <summary>Turns about an axis given in local space.</summary>
 		public void Rotate(Vector3 axis, float angle) { localRotation = localRotation * Quaternion.AngleAxis(angle, axis); }
 		public void Rotate(float x, float y, float z) { localRotation = localRotation * Quaternion.Euler(x, y, z); }
-		public void Rotate(Vector3 euler) => Rotate(euler.x, euler.y, euler.z);
 		/// <summary>Moves along the local axes.</summary>
 		public void Translate(Vector3 v) { position += rotation * v; }
 	}
 
 	public class RectTransform : Transform
 	{
-		public Vector2 anchorMin, anchorMax, sizeDelta, anchoredPosition, pivot = new Vector2(0.5f, 0.5f);
-		public Rect rect => new Rect(-sizeDelta.x * pivot.x, -sizeDelta.y * pivot.y, sizeDelta.x, sizeDelta.y);
+		public Vector2 anchorMin, sizeDelta, anchoredPosition;
+		/// <summary>Centred on the pivot, sized by sizeDelta.</summary>
+		public Rect rect => new Rect(-sizeDelta.x / 2, -sizeDelta.y / 2, sizeDelta.x, sizeDelta.y);
 	}
 
 	/// <summary>What Unity's scene loader leaves in a freshly added component's fields.</summary>

@@ -136,7 +136,7 @@ namespace UnityEngine
 		public static RaycastHit[] SphereCastAll(Ray ray, float radius, float maxDistance = float.PositiveInfinity) => Cast(ray, radius, maxDistance);
 	}
 
-	public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
+	public enum ForceMode { Acceleration }
 
 	public class Rigidbody : Component
 	{

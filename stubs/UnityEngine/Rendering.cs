@@ -118,10 +118,7 @@ namespace UnityEngine
 		public int width, height;
 	}
 
-	public class Texture2D : Texture
-	{
-		public Texture2D(int width, int height) { this.width = width; this.height = height; }
-	}
+	public class Texture2D : Texture { }
 
 	public class RenderTexture : Texture
 	{
@@ -156,9 +153,8 @@ namespace UnityEngine
 		public float GetFloat(string name) => parameters.TryGetValue(name, out object v) ? (float)v : 0;
 		public void SetBool(string name, bool v) { parameters[name] = v; }
 		public bool GetBool(string name) => parameters.TryGetValue(name, out object v) && (bool)v;
-		/// <summary>A trigger stays set until read with ResetTrigger, as the animator would consume it.</summary>
+		/// <summary>A trigger reads back as a set bool.</summary>
 		public void SetTrigger(string name) { parameters[name] = true; }
-		public void ResetTrigger(string name) { parameters.Remove(name); }
 		public void Play(string stateName) { playedState = stateName; }
 	}
 

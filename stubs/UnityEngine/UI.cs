@@ -23,7 +23,7 @@ namespace UnityEngine.UI
 	public class Text : Behaviour
 	{
 		public string text = "";
-		public Color color = Color.black;
+		public Color color = new Color(0, 0, 0);
 	}
 
 	public class Image : Behaviour
