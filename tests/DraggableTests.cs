@@ -108,6 +108,18 @@ public class DraggableTests : World
 	}
 
 	[Fact]
+	public void NormalPieceHidesWithItsNodeAndComesBack()
+	{
+		Started();
+		RealNormalDraggable piece = Piece<RealNormalDraggable>(Vector3.zero, At(1, 1).GetPosition());
+		At(1, 1).gameObject.SetActive(false);
+		Assert.False(piece.gameObject.activeSelf);
+		Assert.Same(piece.gameObject, At(1, 1).GetOccupiedBy());
+		At(1, 1).gameObject.SetActive(true);
+		Assert.True(piece.gameObject.activeSelf);
+	}
+
+	[Fact]
 	public void ClickWithoutDragActivatesTheTileUnderThePiece()
 	{
 		Started();

@@ -301,6 +301,20 @@ public class GridTests : World
 	}
 
 	[Fact]
+	public void PlayerTrailsAWalkerTwoNodesAhead()
+	{
+		Started();
+		Walker walker = MakeWalker(At(2, 0).GetPosition());
+		walker.speed = 1.5f;
+		walker.allowedNodes.Add(At(2, 0));
+		walker.gameObject.SetActive(true);
+		Host.Frame();
+		ClickAt(At(2, 0).GetPosition());
+		Host.Frames(13);
+		Assert.Equal(15 * 1.5f * 0.99f / 30, Player.GetPlayerPosition().x, 2);
+	}
+
+	[Fact]
 	public void FootstepPlaysTheTerrainSoundOfTheWalkersNode()
 	{
 		Level2();
