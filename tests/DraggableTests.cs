@@ -6,14 +6,13 @@ using Xunit;
 // J20: the draggable pieces, on the started level 2.
 public class DraggableTests : World
 {
-	static Node At(int x, int z) => Opening.nodes[new Opening.Vector2Int(x, z)];
 	static readonly Color Grabbed = new Color(1, 0, 0);
 	static Vector3 pointer;
 
-	static void Started()
+	/// <summary>The started level 2 with the pieces' one-second sounds.</summary>
+	static new void Started()
 	{
-		Level2();
-		Opening.ui.HideTitleCard(false);
+		World.Started();
 		GameObject go = Make("Sounds");
 		SoundManager sounds = go.AddComponent<SoundManager>();
 		sounds.soundGroupings = new[] { new SoundManager.SoundGrouping {

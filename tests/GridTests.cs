@@ -5,16 +5,8 @@ using Xunit;
 // J10 to J13: click to walk, the node graph, Walker, Phantom.
 public class GridTests : World
 {
-	static Node At(int x, int z) => Opening.nodes[new Opening.Vector2Int(x, z)];
 
 	static GameObject Effect(byte pool) => Get<List<GameObject[]>>(Opening.pool, "pools")[pool][0];
-
-	/// <summary>Level 2 started: the player free on (0, 0) of the 3 by 2 grid.</summary>
-	static void Started()
-	{
-		Level2();
-		Opening.ui.HideTitleCard(false);
-	}
 
 	static List<Node> Walk(int frames)
 	{

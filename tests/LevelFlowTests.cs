@@ -144,7 +144,7 @@ public class LevelFlowTests : World
 		Assert.Equal((2, 5), ((int)GlobalController.unlockedWorld, GlobalController.unlockedLevelNumberWithinWorld));
 	}
 
-	static Light LevelLight() => Opening.nodes[new Opening.Vector2Int(0, 0)].transform.root.GetComponentInChildren<Light>();
+	static Light LevelLight() => At(0, 0).transform.root.GetComponentInChildren<Light>();
 
 	[Fact]
 	public void LevelStartsLockedThenFadesItsLightsIn()
@@ -188,8 +188,7 @@ public class LevelFlowTests : World
 	[Fact]
 	public void TimedLocksReleaseAfterTheirTime()
 	{
-		Level2();
-		Opening.ui.HideTitleCard(false);
+		Started();
 		GameController.DisableInput(0.5f);
 		GameController.DisablePlayer(1f);
 		Host.Frames(14);
@@ -204,8 +203,7 @@ public class LevelFlowTests : World
 	[Fact]
 	public void PauseShowsTheMenuLocksInputAndHalvesTheVolume()
 	{
-		Level2();
-		Opening.ui.HideTitleCard(false);
+		Started();
 		Opening.ui.SetLevelPaused(true);
 		Assert.Equal((1f, 0f, 0.5f), (Opening.ui.levelPauseMenu.alpha, Opening.ui.level.alpha, AudioListener.volume));
 		Assert.True(GameController.GetInputDisabled());

@@ -145,8 +145,7 @@ public class LightAndShadowTests : World
 	/// <summary>Level 2 holds a portal monolith at (1, 0, 0) with a blocker east of it, the master north-east of both.</summary>
 	static PortalMonolith Portal(PortalMonolith.loopingBehavior behaviour, out GameObject master)
 	{
-		Level2();
-		Opening.ui.HideTitleCard(false);
+		Started();
 		master = Make("Master", null, new Vector3(4, 0, 1));
 		master.SetActive(true);
 		PortalMonolith portal = Monolith<PortalMonolith>(3);

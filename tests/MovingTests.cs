@@ -13,8 +13,7 @@ public class MovingTests : World
 		Node carried = MakeNode(Vector3.zero, body.transform);
 		Make("Place 1", go.transform, new Vector3(2, 0, 0));
 		MovingObject moving = go.AddComponent<MovingObject>();
-		Recorder arrived = Make("Target").AddComponent<Recorder>();
-		arrived.gameObject.SetActive(true);
+		Recorder arrived = MakeRecorder();
 		moving.triggers = new[] { arrived.gameObject };
 		go.SetActive(true);
 		Host.Frame();
@@ -125,12 +124,11 @@ public class MovingTests : World
 	[Fact]
 	public void CameraFollowsThePlayersThresholds()
 	{
-		Level2();
-		Opening.ui.HideTitleCard(false);
+		Started();
 		CameraMotion rig = Rig(true);
 		Host.Frames(31);
 		Assert.Equal(0f, rig.transform.position.x);
-		ClickAt(Opening.nodes[new Opening.Vector2Int(2, 0)].GetPosition());
+		ClickAt(At(2, 0).GetPosition());
 		Host.Frames(60);
 		Assert.Equal(8f, rig.transform.position.x, 3);
 		Assert.Equal(5f, rig.GetComponentInChildren<Camera>().orthographicSize);

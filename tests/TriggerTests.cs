@@ -5,32 +5,7 @@ using Xunit;
 // J14 to J16: buttons, TriggeredObject, trigger sources.
 public class TriggerTests : World
 {
-	static Node At(int x, int z) => Opening.nodes[new Opening.Vector2Int(x, z)];
 	static GameObject PlayerObject => Player.GetPlayer().gameObject;
-
-	static Recorder MakeRecorder(string name = "Target", Transform parent = null)
-	{
-		GameObject go = Make(name, parent);
-		Recorder r = go.AddComponent<Recorder>();
-		if (parent == null) go.SetActive(true);
-		return r;
-	}
-
-	/// <summary>A button on the node of the started level 2, aimed at a Recorder; set it up, then it starts next frame.</summary>
-	static (Trigger, Recorder) Button(Node node)
-	{
-		Recorder target = MakeRecorder();
-		Trigger button = Make("Button", node.transform, node.transform.position).AddComponent<Trigger>();
-		button.triggeredObjects.Add(target.gameObject);
-		node.trigger = button;
-		return (button, target);
-	}
-
-	static void Started()
-	{
-		Level2();
-		Opening.ui.HideTitleCard(false);
-	}
 
 	[Fact]
 	public void SteppingOnAButtonPressesItOnce()

@@ -58,6 +58,16 @@ public abstract class World
 		Load(2, Opening.BuildLevelScene);
 	}
 
+	/// <summary>Level 2 after the tap: the player free on (0, 0) of the 3 by 2 grid.</summary>
+	public static void Started()
+	{
+		Level2();
+		Opening.ui.HideTitleCard(false);
+	}
+
+	/// <summary>The opening level's node at grid place (x, z).</summary>
+	public static Node At(int x, int z) => Opening.nodes[new Opening.Vector2Int(x, z)];
+
 	public static Node MakeNode(Vector3 pos, Transform parent = null) => Opening.MakeNode("Node " + pos, parent, pos);
 
 	/// <summary>Active nodes at the given places, under one root, joined from the next frame.</summary>
@@ -69,15 +79,30 @@ public abstract class World
 		return nodes;
 	}
 
-	/// <summary>A Trigger on the node that, pressed again and released, reaches a Recorder.</summary>
+	/// <summary>An active Recorder (or a child of parent).</summary>
+	public static Recorder MakeRecorder(string name = "Target", Transform parent = null)
+	{
+		GameObject go = Make(name, parent);
+		Recorder r = go.AddComponent<Recorder>();
+		if (parent == null) go.SetActive(true);
+		return r;
+	}
+
+	/// <summary>A button on the node of the started level 2, aimed at a Recorder; set it up, then it starts next frame.</summary>
+	public static (Trigger, Recorder) Button(Node node)
+	{
+		Recorder target = MakeRecorder();
+		Trigger button = Make("Button", node.transform, node.transform.position).AddComponent<Trigger>();
+		button.triggeredObjects.Add(target.gameObject);
+		node.trigger = button;
+		return (button, target);
+	}
+
+	/// <summary>A button on the node that, pressed again and released, reaches a Recorder.</summary>
 	public static Recorder Record(Node node)
 	{
-		GameObject go = Make("Recorder");
-		Recorder recorder = go.AddComponent<Recorder>();
-		node.trigger = Make("Button", node.transform, node.transform.position).AddComponent<Trigger>();
-		node.trigger.triggeredObjects.Add(go);
-		node.trigger.triggersMultiple = node.trigger.untrigger = true;
-		go.SetActive(true);
+		var (button, recorder) = Button(node);
+		button.triggersMultiple = button.untrigger = true;
 		return recorder;
 	}
 
