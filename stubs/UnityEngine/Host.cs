@@ -24,7 +24,7 @@ namespace UnityEngine
 		static GameObject pressed, hovered;
 
 		/// <summary>Seconds of game time one frame takes, before Time.timeScale.</summary>
-		public static float frameStep = 1f / 30;
+		const float frameStep = 1f / 30;
 
 		/// <summary>Runs one frame, in Unity's order.</summary>
 		public static void Frame()
