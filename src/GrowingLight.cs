@@ -22,10 +22,10 @@ public class GrowingLight : MonoBehaviour, Triggerable {
 	// Update is called once per frame
 	private void Update () {
 		if (timer > 0) {
-			// The timer counts down from growTime, so the range moves from previousRadius to
-			// targetRadius.
-			light.range = Mathf.Lerp(targetRadius, previousRadius, timer / growTime);
 			timer = timer - Time.deltaTime;
+			// The timer counts down from growTime, so the range moves from previousRadius to
+			// targetRadius and lands on it exactly.
+			light.range = Mathf.Lerp(targetRadius, previousRadius, timer / growTime);
 		}
 	}
 

@@ -50,6 +50,10 @@ public class MovingObject : Shaker, Triggerable {
 		if(myPos != targetPos) {
 			float movement = speed * Time.deltaTime;
 			float distance = Vector3.Distance(myPos, targetPos);
+			Vector3 direction = targetPos - myPos;
+			// The sign of the summed components gives the scale direction, which assumes movement
+			// along one axis.
+			float sign = Mathf.Sign(direction.x + direction.y + direction.z);
 			// On arrival nodes are recalculated, triggers fire and a final shake plays; triggers
 			// only fire when the target is reached.
 			if(movement < distance) {
@@ -67,10 +71,6 @@ public class MovingObject : Shaker, Triggerable {
 				StartShake(shakeTimer, shakeRadius);
 				SetAmbientShake(0f);
 			}
-			Vector3 direction = targetPos - myPos;
-			// The sign of the summed components gives the scale direction, which assumes movement
-			// along one axis.
-			float sign = Mathf.Sign(direction.x + direction.y + direction.z);
 			for(byte i=0; i<scalables.Count; i++) {
 				// Scalables receive only this frame's step, capped by the remaining distance.
 				scalables[i].Scale(Mathf.Min(movement, distance) * sign, gameObject);

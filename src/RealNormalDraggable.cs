@@ -149,7 +149,7 @@ public class RealNormalDraggable : RealDraggable, NodeOccupier {
             // Turned 90 degrees so it is the axis to tilt about, across the line to the neighbour.
             adjNorm = Quaternion.AngleAxis(90, Vector3.up) * adjNorm;
             // Lean grows 5 degrees per cell of pull toward the neighbour and stops at 12.
-            float leanAngle = Mathf.Min(ANGLE_LEAN_PER_SPACE * (clickPoint.x * adjNorm.z + clickPoint.z * adjNorm.x), MAX_LEAN_ANGLE);
+            float leanAngle = Mathf.Min(ANGLE_LEAN_PER_SPACE * (-clickPoint.x * adjNorm.z + clickPoint.z * adjNorm.x), MAX_LEAN_ANGLE);
             objectToMove.transform.rotation = Quaternion.AngleAxis(leanAngle, adjNorm);
             // Leaning into the player's node marks the player in danger until the lean ends or the
             // drag stops.

@@ -41,14 +41,16 @@ public class RotatingObject : MonoBehaviour, Triggerable {
       // pingPong flip happen only then.
       if(amt >= leftToMove) {
         amt = leftToMove;
-        for (byte i = 0; i < nodes.Count; i++)
-          nodes[i].RecalculateEdges(true);
         SoundManager.PlaySound(endSound, -1f, 1f, 0f);
         if(duringSource)
           duringSource.loop = false;
       }
       objectToMove.transform.Rotate(RealDraggableRotate.GetRotationAngle(axis), (clockwise ? -1 : 1) * amt);
       amountRotated += amt;
+      // Edges are rebuilt once the last step has turned, so the nodes join where they end.
+      if(amt == leftToMove)
+        for (byte i = 0; i < nodes.Count; i++)
+          nodes[i].RecalculateEdges(true);
       // The last step still turns the old way; only then does pingPong flip the direction.
       if(pingPong && amt == leftToMove)
         clockwise = !clockwise;

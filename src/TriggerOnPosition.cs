@@ -29,7 +29,7 @@ public class TriggerOnPosition : MonoBehaviour {
             startingPos = curPos;
         }
         if (includeCurrent)
-            relativePositions.Add(curPos);
+            relativePositions.Add(curPos - startingPos);
     }
 
     // Use this for initialization

@@ -99,7 +99,8 @@ public class DraggableTests : World
 		At(1, 1).SetOccupiedBy(Make("Rock"));
 		Drag(new Vector3(1, 0, 0), new Vector3(0.2f, 0, 0));
 		Assert.True(player.GetBool("isInDanger"));
-		Assert.NotEqual(0f, piece.transform.GetChild(0).eulerAngles.z);
+		// It leans toward the player, on its -x side.
+		Assert.True(piece.transform.GetChild(0).up.x < 0);
 		Assert.Same(piece.gameObject, At(1, 0).GetOccupiedBy());
 		Release(60);
 		Assert.False(player.GetBool("isInDanger"));

@@ -226,13 +226,13 @@ public class LightAndShadowTests : World
 		go.SetActive(true);
 		Host.Frame();
 		((Triggerable)grow).Trigger(null);
-		Host.Frames(16);
+		Host.Frames(15);
 		Assert.Equal(4f, light.range, 3);
 		((Triggerable)grow).Untrigger(null);
 		Host.Frames(6);
-		Assert.Equal(3.467f, light.range, 3);
+		Assert.Equal(3.2f, light.range, 3);
 		Host.Frames(20);
-		Assert.Equal(2f, light.range, 1);
+		Assert.Equal(2f, light.range, 3);
 	}
 
 	[Fact]

@@ -15,6 +15,8 @@ public class MovingTests : World
 		MovingObject moving = go.AddComponent<MovingObject>();
 		Recorder arrived = MakeRecorder();
 		moving.triggers = new[] { arrived.gameObject };
+		GameObject rope = Make("Rope", go.transform);
+		(rope.AddComponent<ScaleDimension>().axis, moving.scaleOnMove) = (RealDraggable.Axis.Z, new[] { rope });
 		go.SetActive(true);
 		Host.Frame();
 		Assert.True(carried.IsConnectedTo(fixedNodes[0]));
@@ -32,6 +34,7 @@ public class MovingTests : World
 		((Triggerable)moving).Untrigger(null);
 		Host.Frames(24);
 		Assert.Equal(Vector3.zero, moving.myPos);
+		Assert.Equal(1f, rope.transform.localScale.z, 4);
 		Assert.True(carried.IsConnectedTo(fixedNodes[0]));
 	}
 
@@ -42,6 +45,8 @@ public class MovingTests : World
 	{
 		GameObject go = Make("Turntable");
 		GameObject body = Make("Body", go.transform);
+		Node arm = MakeNode(new Vector3(1, 0, 0), body.transform);
+		Node[] fixedNodes = Grid(new Vector3(0, 0, 2), new Vector3(2, 0, 0));
 		RotatingObject rotating = go.AddComponent<RotatingObject>();
 		rotating.pingPong = pingPong;
 		go.SetActive(true);
@@ -52,9 +57,12 @@ public class MovingTests : World
 		((Triggerable)rotating).Trigger(null);
 		Host.Frames(31);
 		Assert.Equal(270f, body.transform.eulerAngles.y, 3);
+		Assert.True(arm.IsConnectedTo(fixedNodes[0]));
 		((Triggerable)rotating).Untrigger(null);
 		Host.Frames(61);
 		Assert.Equal(after, body.transform.eulerAngles.y, 3);
+		Assert.Equal(pingPong, arm.IsConnectedTo(fixedNodes[1]));
+		Assert.False(arm.IsConnectedTo(fixedNodes[0]));
 	}
 
 	[Theory]

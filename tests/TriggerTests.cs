@@ -286,13 +286,16 @@ public class TriggerTests : World
 		Assert.Equal("TU", string.Concat(target.calls));
 	}
 
-	[Fact]
-	public void TriggerOnPositionFiresOnArrivingAndLeaving()
+	[Theory]
+	[InlineData(true, 3)]
+	[InlineData(false, 2)]
+	public void TriggerOnPositionFiresOnArrivingAndLeaving(bool useLocal, float place)
 	{
 		Recorder target = MakeRecorder();
 		GameObject go = Make("Mover", null, new Vector3(1, 0, 0));
 		TriggerOnPosition source = go.AddComponent<TriggerOnPosition>();
-		source.relativePositions.Add(new Vector3(3, 0, 0));
+		source.useLocal = useLocal;
+		source.relativePositions.Add(new Vector3(place, 0, 0));
 		source.objectsToTrigger = new[] { target.gameObject };
 		go.SetActive(true);
 		Host.Frames(2);
