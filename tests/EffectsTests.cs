@@ -10,14 +10,18 @@ public class EffectsTests : World
 	[Fact]
 	public void RenderedObjectColoursVerticesBySquaredNormals()
 	{
-		GameObject go = Make("Rock");
-		go.AddComponent<MeshRenderer>();
 		Mesh mesh = new Mesh { normals = new[] { new Vector3(0.6f, 0.8f, 0), new Vector3(0, -1, 0), new Vector3(0, 0, 1) } };
 		mesh.vertices = new Vector3[3];
-		go.AddComponent<MeshFilter>().sharedMesh = mesh;
-		RenderedObject rendered = go.AddComponent<RenderedObject>();
-		rendered.renderProfile = new RenderedObject.RenderProfile(Color.white, null, new Color(1, 0, 0), new Color(0, 1, 0), new Color(0, 0, 1));
-		go.SetActive(true);
+		RenderedObject rendered = null;
+		// Two rocks share the mesh; the second colours it from the mesh's own normals, as the first did.
+		for (int i = 0; i < 2; i++) {
+			GameObject go = Make("Rock");
+			go.AddComponent<MeshRenderer>();
+			go.AddComponent<MeshFilter>().sharedMesh = mesh;
+			rendered = go.AddComponent<RenderedObject>();
+			rendered.renderProfile = new RenderedObject.RenderProfile(Color.white, null, new Color(1, 0, 0), new Color(0, 1, 0), new Color(0, 0, 1));
+			go.SetActive(true);
+		}
 		Assert.Equal((0.64f, 0.36f, 0f, 1f), ((float)Math.Round(mesh.colors[0].r, 4), (float)Math.Round(mesh.colors[0].g, 4), mesh.colors[0].b, mesh.colors[0].a));
 		Assert.Equal(new Color(1, 0, 0), mesh.colors[1]);
 		Assert.Equal(new Color(0, 0, 1), mesh.colors[2]);

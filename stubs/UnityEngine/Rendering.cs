@@ -57,11 +57,14 @@ namespace UnityEngine
 		public Mesh sharedMesh;
 	}
 
+	/// <summary>Its arrays are handed out and taken as copies, so the mesh keeps its own.</summary>
 	public class Mesh : Object
 	{
-		public Vector3[] vertices = new Vector3[0];
-		public Vector3[] normals = new Vector3[0];
-		public Color[] colors = new Color[0];
+		Vector3[] vertexArray = new Vector3[0], normalArray = new Vector3[0];
+		Color[] colorArray = new Color[0];
+		public Vector3[] vertices { get => (Vector3[])vertexArray.Clone(); set => vertexArray = (Vector3[])value.Clone(); }
+		public Vector3[] normals { get => (Vector3[])normalArray.Clone(); set => normalArray = (Vector3[])value.Clone(); }
+		public Color[] colors { get => (Color[])colorArray.Clone(); set => colorArray = (Color[])value.Clone(); }
 	}
 
 	public class Shader : Object
