@@ -192,7 +192,7 @@ public static class Opening
 		music.defaultTrack = new MusicManager.MusicTrack { name = "Theme", attackClip = Host.MakeClip("ThemeAttack", 2), loopClip = Host.MakeClip("ThemeLoop", 8) };
 
 		pool = Make("PoolManager", root.transform).AddComponent<PoolManager>();
-		pool.objectsInPool = new[] { sourcePrefab, Make("ClickWalk", prefabs.transform), Make("ClickFail", prefabs.transform), Make("ClickWait", prefabs.transform) };
+		pool.objectsInPool = new[] { sourcePrefab, ClickEffect("ClickWalk", prefabs.transform), ClickEffect("ClickFail", prefabs.transform), ClickEffect("ClickWait", prefabs.transform) };
 		pool.poolSizes = new byte[] { 8, 8, 8, 8 };
 
 		nodes.Clear();
@@ -212,6 +212,15 @@ public static class Opening
 		player.AddComponent<Player>();
 
 		root.SetActive(true);
+	}
+
+	/// <summary>A click effect: a particle system that switches its object off when it has played, freeing it for its pool.</summary>
+	static GameObject ClickEffect(string name, Transform parent)
+	{
+		GameObject go = Make(name, parent);
+		ParticleSystem.MainModule main = go.AddComponent<ParticleSystem>().main;
+		(main.stopAction, main.duration) = (ParticleSystemStopAction.Disable, 0.5f);
+		return go;
 	}
 
 	/// <summary>A node: a centre child, a boundary on each side and a clickable tile.</summary>

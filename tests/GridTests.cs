@@ -28,6 +28,7 @@ public class GridTests : World
 		Assert.True(Effect(1).activeSelf);
 		Assert.Equal(At(2, 0).GetClickPosition(), Effect(1).transform.position);
 		Assert.Equal(new[] { At(1, 0), At(2, 0) }, Walk(30).GetRange(1, 2));
+		Assert.False(Effect(1).activeSelf);
 		Assert.Equal(new[] { "T", "U" }, middle.calls);
 		Assert.Same(Player.GetPlayer().gameObject, At(2, 0).GetOccupiedBy());
 		Assert.Null(At(0, 0).GetOccupiedBy());

@@ -43,6 +43,7 @@ namespace UnityEngine
 			foreach (MonoBehaviour b in Running()) {
 				if (b.started && b.isActiveAndEnabled) b.SendMessageIfPresent("Update");
 			}
+			foreach (ParticleSystem ps in objects.ToArray().Where(o => o.activeInHierarchy).SelectMany(o => o.GetComponents<ParticleSystem>())) ps.StepStopAction();
 			foreach (Camera cam in objects.ToArray().SelectMany(o => o.GetComponents<Camera>()).Where(c => c.isActiveAndEnabled)) {
 				foreach (MonoBehaviour b in cam.gameObject.GetComponents<MonoBehaviour>().Where(b => b.isActiveAndEnabled)) {
 					var source = new RenderTexture(cam.pixelWidth, cam.pixelHeight, 24);

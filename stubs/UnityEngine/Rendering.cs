@@ -165,12 +165,15 @@ namespace UnityEngine
 	public enum ParticleSystemRenderMode { Billboard, Mesh }
 	public enum ParticleSystemRenderSpace { View, World }
 	public enum ParticleSystemCustomData { Custom1, Custom2 }
+	public enum ParticleSystemStopAction { None, Disable }
 
 	public class ParticleSystem : Component
 	{
 		readonly List<Particle> particles = new List<Particle>();
 		readonly List<Vector4> custom1 = new List<Vector4>();
 		ParticleSystemSimulationSpace space;
+		ParticleSystemStopAction stopAction;
+		float duration = 5, playedAt;
 		public bool isEmitting = true;
 
 		public struct EmitParams
@@ -192,12 +195,36 @@ namespace UnityEngine
 				get => system.space;
 				set => system.space = value;
 			}
+			public ParticleSystemStopAction stopAction
+			{
+				get => system.stopAction;
+				set => system.stopAction = value;
+			}
+			public float duration
+			{
+				get => system.duration;
+				set => system.duration = value;
+			}
 		}
 
 		public MainModule main => new MainModule { system = this };
 		public int particleCount => particles.Count;
 
 		public void Stop() { isEmitting = false; }
+
+		/// <summary>Plays whenever its object is enabled.</summary>
+		internal override void Wake()
+		{
+			base.Wake();
+			isEmitting = true;
+			playedAt = Time.time;
+		}
+
+		/// <summary>Each frame: with the stop action Disable, switches its object off once duration has passed.</summary>
+		internal void StepStopAction()
+		{
+			if (stopAction == ParticleSystemStopAction.Disable && Time.time - playedAt >= duration) gameObject.SetActive(false);
+		}
 
 		/// <summary>Adds count particles at the system's position, with empty custom data.</summary>
 		public void Emit(EmitParams emitParams, int count)
