@@ -33,15 +33,17 @@ public class SelectLevel : MonoBehaviour
     }
 
     /// <summary>
-    /// Reveal and hide only set the unlock flag.
+    /// Reveal and hide set the unlock flag and show or hide the level's object.
     /// </summary>
     public void RevealLevel()
     {
         SetLevelUnlocked(true);
+        gameObject.SetActive(true);
     }
 
     public void HideLevel() 
     {
         SetLevelUnlocked(false);
+        gameObject.SetActive(false);
     }
 }

@@ -23,8 +23,8 @@ public class LevelFlowTests : World
 		GlobalController.LevelInfo info = GlobalController.GetLevelInfo(8);
 		Assert.Equal(("World 2", 1, "Level 2", 1, false), (info.worldName, info.worldNumber, info.levelName, info.levelNum, info.isCutscene));
 		Assert.True(GlobalController.GetLevelInfo(5).isCutscene);
-		Assert.Null(GlobalController.GetLevelInfo(21).worldName);
-		Assert.Equal("World 3", GlobalController.GetWorldName(2));
+		Assert.Null(GlobalController.GetLevelInfo(20).worldName);
+		Assert.Equal("World 4", GlobalController.GetWorldName(3));
 		Assert.Equal("Tap to Start", GlobalController.GetAdditionalText("Tap to Start"));
 	}
 

@@ -72,7 +72,7 @@ public class MenuTests : World
 	static GameObject[] worlds;
 	static GameObject quad1;
 
-	/// <summary>Four world canvases, each a name label and ten levels of three markers (locked, current, finished).</summary>
+	/// <summary>A canvas per world of the data, each a name label and ten levels of three markers (locked, current, finished).</summary>
 	static void BuildLevelSelect()
 	{
 		GameObject root = Make("LevelSelect");
@@ -85,7 +85,7 @@ public class MenuTests : World
 		GameObject canvas = Opening.Make("Canvas", root.transform, rect: true);
 		canvas.AddComponent<Canvas>();
 		((RectTransform)canvas.transform).sizeDelta = new Vector2(800, 600);
-		worlds = new GameObject[3];
+		worlds = new GameObject[4];
 		for (int w = 0; w < worlds.Length; w++) {
 			worlds[w] = Make("World " + w, root.transform);
 			worlds[w].AddComponent<alignQuadToCamera>().cam = cam1;
@@ -119,13 +119,11 @@ public class MenuTests : World
 		root.SetActive(true);
 	}
 
-	/// <summary>The level select for a player whose furthest level is the third of world 1 (build index 9).</summary>
-	static void LevelSelectAt9()
+	/// <summary>The level select (scene 20) on the game's own progress: its furthest level is 18, the fifth of world 2.</summary>
+	static void LevelSelect()
 	{
 		StartScene();
-		GlobalController.unlockedWorld = 1;
-		GlobalController.unlockedLevelNumberWithinWorld = 2;
-		Load(7, BuildLevelSelect);
+		Load(20, BuildLevelSelect);
 	}
 
 	static float Marker(int world, int level, int marker) => worlds[world].transform.GetChild(level).GetChild(marker).GetComponent<CanvasGroup>().alpha;
@@ -133,16 +131,15 @@ public class MenuTests : World
 	[Fact]
 	public void LevelSelectMarksProgressAndLocksTheNextWorld()
 	{
-		LevelSelectAt9();
-		Assert.Equal("World 2", worlds[1].GetComponentInChildren<Text>().text);
-		Assert.Equal((0f, 0f, 1f), (Marker(0, 1, 0), Marker(0, 1, 1), Marker(0, 1, 2)));
-		Assert.Equal((0f, 0f, 1f), (Marker(1, 2, 0), Marker(1, 2, 1), Marker(1, 2, 2)));
-		Assert.Equal((0f, 1f, 0f), (Marker(1, 3, 0), Marker(1, 3, 1), Marker(1, 3, 2)));
-		Assert.Equal((1f, 0f, 0f), (Marker(1, 4, 0), Marker(1, 4, 1), Marker(1, 4, 2)));
-		Assert.Equal((1f, 0f, 0f), (Marker(2, 1, 0), Marker(2, 1, 1), Marker(2, 1, 2)));
+		LevelSelect();
+		Assert.Equal(("World 2", "World 4"), (worlds[1].GetComponentInChildren<Text>().text, worlds[3].GetComponentInChildren<Text>().text));
+		Assert.Equal((0f, 0f, 1f), (Marker(1, 1, 0), Marker(1, 1, 1), Marker(1, 1, 2)));
+		Assert.Equal((0f, 0f, 1f), (Marker(2, 4, 0), Marker(2, 4, 1), Marker(2, 4, 2)));
+		Assert.Equal((0f, 1f, 0f), (Marker(2, 5, 0), Marker(2, 5, 1), Marker(2, 5, 2)));
+		Assert.Equal((1f, 0f, 0f), (Marker(3, 1, 0), Marker(3, 1, 1), Marker(3, 1, 2)));
 		Assert.False(worlds[0].transform.GetChild(6).GetChild(0).gameObject.activeSelf);
-		Assert.False(worlds[2].transform.GetChild(6).GetChild(1).gameObject.activeSelf);
-		Assert.Same(worlds[2].transform, manager.lockedWorldCanvasGroup.transform.parent);
+		Assert.False(worlds[3].transform.GetChild(6).GetChild(1).gameObject.activeSelf);
+		Assert.Same(worlds[3].transform, manager.lockedWorldCanvasGroup.transform.parent);
 		Assert.Equal(0f, manager.downArrow.alpha);
 		Assert.Equal(new Vector3(7.5f, 10, 1), quad1.transform.localScale);
 	}
@@ -150,7 +147,7 @@ public class MenuTests : World
 	[Fact]
 	public void LevelSelectSwipeUpSettlesOnTheNextWorld()
 	{
-		LevelSelectAt9();
+		LevelSelect();
 		Host.SetPointer(400, 300, true);
 		Host.Frame();
 		for (int y = 280; y >= 200; y -= 20) {
@@ -218,6 +215,7 @@ public class MenuTests : World
 		Assert.False(menu.TABLEAUS[1].activeSelf);
 		Assert.Equal(0f, menu.WorldUI.alpha);
 		Assert.Equal(new[] { true, true, false, false }, System.Array.ConvertAll(menu.forestLevels, l => l.GetLevelUnlocked()));
+		Assert.Equal(new[] { true, true, false, false }, System.Array.ConvertAll(menu.forestLevels, l => l.gameObject.activeSelf));
 		menu.SettingsButtonClick();
 		Assert.Equal((0f, "World 0"), (menu.transform.position.x, menu.WorldName.text));
 	}
