@@ -43,6 +43,12 @@ public class MainMenuCam : MonoBehaviour
 
         shadowSpeed = 0.15f;
         growthAnchorR = new Vector2(1, 0);
+
+        // Forest levels follow the start screen (0) and the forest's loading scene (1).
+        for (int i = 0; i < forestLevels.Length; i++)
+        {
+            forestLevels[i].SetLevelNumber((byte)(2 + i));
+        }
     }
 
     // Update is called once per frame

@@ -100,7 +100,6 @@ public class LevelFlowTests : World
 	[InlineData("GlobalController", 8, new[] { 6, 8 })]
 	[InlineData("EndController", 2, new[] { 1, 2 })]
 	[InlineData("LevelSelectManager", 7, new[] { 6, 7 })]
-	[InlineData("SelectLevel", 14, new[] { 13, 14 })]
 	[InlineData("GlobalController", 0, new int[0])]
 	public void LoadingGoesThroughTheNearestLoadingScene(string caller, int level, int[] scenes)
 	{
@@ -113,11 +112,6 @@ public class LevelFlowTests : World
 		if (caller == "GlobalController") GlobalController.LoadLevel(level);
 		if (caller == "EndController") go.AddComponent<EndController>().PlayAgain();
 		if (caller == "LevelSelectManager") go.AddComponent<LevelSelectManager>().LoadLevel(level);
-		if (caller == "SelectLevel") {
-			SelectLevel select = go.AddComponent<SelectLevel>();
-			select.SetLevelNumber((byte)level);
-			select.GoToMyLevel();
-		}
 		Host.Frames(3);
 		Assert.Equal(scenes, loaded);
 	}

@@ -182,7 +182,7 @@ public class MenuTests : World
 		menu.shadowRight = (RectTransform)Opening.Make("Shadow", root.transform, rect: true).transform;
 		for (int i = 0; i < 4; i++) {
 			menu.forestLevels[i] = Make("Forest " + i, root.transform).AddComponent<SelectLevel>();
-			menu.forestLevels[i].isLevelUnlocked = i < 2;
+			menu.forestLevels[i].isLevelUnlocked = i < 3;
 		}
 		root.SetActive(true);
 	}
@@ -197,6 +197,8 @@ public class MenuTests : World
 	[Fact]
 	public void MainMenuArrowsSweepAndMoveBetweenWorlds()
 	{
+		StartScene();
+		var loaded = OnLoad(1, Opening.BuildLoadingScene);
 		BuildMainMenu();
 		Host.Frame();
 		Assert.Equal((10f, "World 1", 1f), (menu.transform.position.x, menu.WorldName.text, menu.WorldUI.alpha));
@@ -214,10 +216,15 @@ public class MenuTests : World
 		menu.EnterWorld();
 		Assert.False(menu.TABLEAUS[1].activeSelf);
 		Assert.Equal(0f, menu.WorldUI.alpha);
-		Assert.Equal(new[] { true, true, false, false }, System.Array.ConvertAll(menu.forestLevels, l => l.GetLevelUnlocked()));
-		Assert.Equal(new[] { true, true, false, false }, System.Array.ConvertAll(menu.forestLevels, l => l.gameObject.activeSelf));
+		Assert.Equal(new[] { true, true, true, false }, System.Array.ConvertAll(menu.forestLevels, l => l.GetLevelUnlocked()));
+		Assert.Equal(new[] { true, true, true, false }, System.Array.ConvertAll(menu.forestLevels, l => l.gameObject.activeSelf));
 		menu.SettingsButtonClick();
 		Assert.Equal((0f, "World 0"), (menu.transform.position.x, menu.WorldName.text));
+
+		// The third forest level is build index 4, reached through the forest's loading scene.
+		menu.forestLevels[2].GoToMyLevel();
+		Host.Frames(3);
+		Assert.Equal(new[] { 1, 4 }, loaded);
 	}
 
 	[Fact]
