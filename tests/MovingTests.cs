@@ -15,7 +15,7 @@ public class MovingTests : World
 		MovingObject moving = go.AddComponent<MovingObject>();
 		Recorder arrived = MakeRecorder();
 		moving.triggers = new[] { arrived.gameObject };
-		GameObject rope = Make("Rope", go.transform);
+		GameObject rope = Make("Rope", body.transform);
 		(rope.AddComponent<ScaleDimension>().axis, moving.scaleOnMove) = (RealDraggable.Axis.Z, new[] { rope });
 		go.SetActive(true);
 		Host.Frame();
