@@ -50,6 +50,12 @@ public class ContinuingSound : MonoBehaviour, Triggerable, Scalable {
 				previousVolume = this.duringSource.volume;
 				this.targetVolume = 0.0f;
 				easeTimer = easeTime;
+				// With no fade to run (easeTime 0, or a scaling sound) it stops and returns at once.
+				if (scales || easeTimer <= 0) {
+					this.duringSource.loop = false;
+					this.duringSource.Stop ();
+					SoundManager.ReturnAudioSource (duringSource);
+				}
 			}
 
 			SoundManager.PlaySound (this.endSound);

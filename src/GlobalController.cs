@@ -93,12 +93,7 @@ public class GlobalController : MonoBehaviour
         Application.targetFrameRate = GlobalController.TARGET_FRAME_RATE;
 
         currentLevel = PlayerPrefs.GetInt(LEVEL_KEY, DEFAULT_LEVEL);
-        // Overwrites the saved level, so the game always starts at DEFAULT_LEVEL regardless of
-        // PlayerPrefs.
-        currentLevel = DEFAULT_LEVEL;
         maxLevel = PlayerPrefs.GetInt(UNLOCKED_LEVEL_KEY, DEFAULT_LEVEL);
-        // Overwrites the saved unlock, so maxLevel is always 18 after Awake.
-        maxLevel = 18;
         musicEnabled = PlayerPrefsGetBool(MUSIC_ENABLED_KEY, DEFAULT_MUSIC_ENABLED);
         sfxEnabled = PlayerPrefsGetBool(SFX_ENABLED_KEY, DEFAULT_SFX_ENABLED);
         performanceMode = PlayerPrefsGetBool(PERFORMANCE_MODE_KEY, DEFAULT_PERFORMANCE_MODE);

@@ -81,11 +81,13 @@ public class LevelSelectManager : MonoBehaviour {
 
 		SetCurrentWorld (GlobalController.currentWorld);
 
-		// Lock the world that should be locked
-		lockedWorldCanvasGroup.transform.SetParent(canvases[GlobalController.unlockedWorld+1].transform);
-		lockedWorldCanvasGroup.transform.localPosition = Vector3.zero;
-		// Reset after reparenting so the overlay sits at the parent's origin at unit scale.
-		lockedWorldCanvasGroup.transform.localScale = new Vector3(1,1,1);
+		// Lock the world that should be locked; with the last world unlocked there is none
+		if (GlobalController.unlockedWorld+1 < canvases.Length) {
+			lockedWorldCanvasGroup.transform.SetParent(canvases[GlobalController.unlockedWorld+1].transform);
+			lockedWorldCanvasGroup.transform.localPosition = Vector3.zero;
+			// Reset after reparenting so the overlay sits at the parent's origin at unit scale.
+			lockedWorldCanvasGroup.transform.localScale = new Vector3(1,1,1);
+		}
 
 		// Get rid of the down arrow if we're in the first world
 		if (currentWorld <= 0) {
@@ -232,6 +234,10 @@ public class LevelSelectManager : MonoBehaviour {
 		return _instance.currentWorld;
 	}
 
+	public static int GetWorldCount() {
+		return _instance.canvases.Length;
+	}
+
 	public static void SetCurrentWorld(byte w) {
 		// Set current world
 		_instance.currentWorld = w;
@@ -256,9 +262,9 @@ public class LevelSelectManager : MonoBehaviour {
 	}
 
 	public static void SetMovingToWorld(byte w) {
-		// The swiper passes (byte)(current - 1), which wraps to 255 at world 0; the w < 250 check
-		// drops that value.
-		if (_instance.movingToWorld != w && w < 250) {
+		// The swiper passes (byte)(current - 1), which wraps to 255 at world 0, and current + 1 past
+		// the last world; the bound check drops both.
+		if (_instance.movingToWorld != w && w < _instance.canvases.Length) {
 			// Set moving to world
 			_instance.movingToWorld = w;
 			_instance.cam2.transform.position = new Vector3 (5 * w - 10, 1, 0);

@@ -80,7 +80,7 @@ public class LevelSelectSwiper : MonoBehaviour {
 			quad1Align.DoUpdate ();
 
 			// Figure out ratio of dragged distance over screen height
-			if ((distanceDragged > 0 && LevelSelectManager.GetCurrentWorld () > 0) || (distanceDragged < 0 && GlobalController.unlockedWorld + 1 > LevelSelectManager.GetCurrentWorld () )) {
+			if ((distanceDragged > 0 && LevelSelectManager.GetCurrentWorld () > 0) || (distanceDragged < 0 && Mathf.Min (GlobalController.unlockedWorld + 1, LevelSelectManager.GetWorldCount () - 1) > LevelSelectManager.GetCurrentWorld () )) {
 				// A full swipe is half the screen; on a 1080 px camera a 270 px drag gives 0.5.
 				ratio = (distanceDragged*2) / cam.pixelHeight; // screen pixel height is /2, so *2
 			} else {
@@ -160,6 +160,8 @@ public class LevelSelectSwiper : MonoBehaviour {
 
 		speed = 0;
 		distanceDragged = 0;
+		ratio = 0;
+		previousRatio = 0;
 
 		LevelSelectManager.SetCurrentWorld ((byte)w);
 		// quad1 goes back to its full offset in front of quad2, matching ratio 0.

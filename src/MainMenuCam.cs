@@ -74,9 +74,9 @@ public class MainMenuCam : MonoBehaviour
             if (swipingRight && transitionTimer <= 0)
             {
                 Debug.Log("Swipe right!");
-                // Camera indices are not clamped; right past the last entry or left below 0 goes
-                // outside the arrays.
-                currentCameraPosition++;
+                // Camera indices stay within the camera positions: right stops at the last one and
+                // left at 0.
+                currentCameraPosition = Mathf.Min(currentCameraPosition + 1, CAM_POSITION.Length - 1);
                 MoveCameraPosition(currentCameraPosition);
                 CheckLockedState();
                 UpdateText();
@@ -89,7 +89,7 @@ public class MainMenuCam : MonoBehaviour
 
         if (Input.GetKeyDown(KeyCode.LeftArrow))
         {
-            currentCameraPosition--;
+            currentCameraPosition = Mathf.Max(currentCameraPosition - 1, 0);
             MoveCameraPosition(currentCameraPosition);
             CheckLockedState();
             UpdateText();

@@ -79,6 +79,7 @@ public class PFXManager : MonoBehaviour
             rend.mesh = _instance.meshes[meshIndex];
         }
 
+        int previousCount = ps.particleCount;
         ps.Emit(emitParams, count);
 
         List<Vector4> colors = new List<Vector4>();
@@ -86,9 +87,9 @@ public class PFXManager : MonoBehaviour
         int particleCount = ps.particleCount;
         ParticleSystem.Particle[] particles = new ParticleSystem.Particle[particleCount];
         ps.GetParticles(particles);
-        // New particles are taken to be the last count entries; this writes the colour into their
-        // Custom1 data.
-        for (int i = particles.Length - count; i < particles.Length; ++i)
+        // New particles are the entries after those alive before the burst; this writes the colour
+        // into their Custom1 data.
+        for (int i = previousCount; i < particles.Length; ++i)
         {
             colors[i] = color;
         }

@@ -46,9 +46,11 @@ public class Phantom : MonoBehaviour, NodeOccupier {
 		if (currentNode == null) {
 			currentNode = Node.GetNodeAt(tombstoneObject.transform.position);
 			if (currentNode == null || (allowedNodes.Length != 0 && Array.IndexOf(allowedNodes, currentNode) < 0)) {
+				currentNode = null;
 				return;
 			} else {
 				currentNode.SetOccupiedBy(gameObject);
+				previousNode = currentNode;
 				currentNodePreviousYRot = currentNode.transform.rotation.eulerAngles.y;
 			}
 		}
@@ -138,11 +140,11 @@ public class Phantom : MonoBehaviour, NodeOccupier {
 					Vector3 tPos = ghostObject.transform.position;
 					ghostObject.transform.position = currentNode.GetPosition() + relativePosition;
 					// A step that would put the ghost in light is undone, and it heads back toward
-					// previousNode.
+					// previousNode; the offset stays measured from currentNode.
 					if (!PortalMonolith.AmIInShadow(ghostObject, lights, blockers, true, true, RADIUS)) {
 						targetNode = previousNode;
 						ghostObject.transform.position = tPos;
-						relativePosition = tPos - targetNode.GetPosition();
+						relativePosition = tPos - currentNode.GetPosition();
 						currentNodePreviousYRot = targetNode.transform.rotation.eulerAngles.y;
 					}
 				}

@@ -422,12 +422,13 @@ public class Player : MonoBehaviour, NodeOccupier {
         _instance.currentNodeTriggered = true;
         _instance.currentNodePreviousYRot = current.transform.rotation.eulerAngles.y;
         if(target) {
-            // Stores the path to target and faces the player toward it.
+            // Stores the path to target and faces the player toward it; the sign of the z
+            // difference picks the side, as in LookAt.
             Node.PlayerPathTo(target);
             _instance.transform.rotation = Quaternion.AngleAxis(Vector2.Angle(
                 new Vector2(target.GetPosition().x - current.GetPosition().x,
                             target.GetPosition().z - current.GetPosition().z),
-                            Vector2.right),
+                            Vector2.right) * Mathf.Sign(current.GetPosition().z - target.GetPosition().z),
                             Vector3.up);
         }
     }

@@ -212,29 +212,29 @@ public class PortalMonolith : MonoBehaviour {
 
 		transform.GetChild(curChild).gameObject.SetActive(false);
 
-		// Stepping back from state 0: Boomerangs and Stops bounce and reverse direction, while
+		// Stepping back past state 0: Boomerangs and Stops bounce and reverse direction, while
 		// Loops wraps, so with 4 children and amount -1 it goes to state 3.
-		if (curChild == 0 && amount < 0) {
+		if (curChild + amount < 0) {
 			if (behaviour == loopingBehavior.Boomerangs || behaviour == loopingBehavior.Stops) {
 				invertDirection = !invertDirection;
-				curChild = (byte) (-amount);
+				curChild = (byte) (-(curChild + amount));
 			}
 			else {
-				curChild = (byte) (numChildren + amount);
+				curChild = (byte) (numChildren + curChild + amount);
 			}
 		}
-		else if (curChild == numChildren - 1 && amount > 0) {
+		else if (curChild + amount > numChildren - 1) {
+			// Past the last state Boomerangs bounce back, Stops stays on it and Loops wraps, so an
+			// amount of 2 from state 2 of 4 goes to state 0.
 			if (behaviour == loopingBehavior.Boomerangs) {
 				invertDirection = !invertDirection;
-				curChild = (byte) (numChildren - 1 - amount);
+				curChild = (byte) (2 * (numChildren - 1) - curChild - amount);
 			}
 			else {
-				curChild = (byte) (amount - 1);
+				curChild = (byte) (behaviour == loopingBehavior.Stops ? numChildren - 1 : curChild + amount - numChildren);
 			}
 		}
 		else {
-			// An amount larger than 1 in the middle is not clamped and can reach past the last
-			// child.
 			curChild = (byte) (curChild + amount);
 		}
 
@@ -344,14 +344,15 @@ public class PortalMonolith : MonoBehaviour {
 					inOut[i][0] = Mathf.Min(inOut[i][0], ranges[e][0]);
 					inOut[i][1] = Mathf.Max(inOut[i][1], ranges[e][1]);
 
-					if (inOut[i][0] > 180) {
-						inOut[i][0] -= 360;
-					}
-					if (inOut[i][1] > 180) {
-						inOut[i][1] -= 360;
-					}
-
 					inside = true;
+				}
+
+				// A stored range shifted by 360 goes back, merged or not.
+				if (inOut[i][0] > 180) {
+					inOut[i][0] -= 360;
+				}
+				if (inOut[i][1] > 180) {
+					inOut[i][1] -= 360;
 				}
 			}
 			if (!inside) {
@@ -414,11 +415,11 @@ public class PortalMonolith : MonoBehaviour {
 			if (position.x > lights[i].transform.position.x) {
 				angle = -angle;
 			}
-			angleRange[0] = angle - angleSize / 2;
+			angleRange[0] = angle - angleSize;
 			if (angleRange[0] <= -180) {
 				angleRange[0] += 360;
 			}
-			angleRange[1] = angle + angleSize / 2;
+			angleRange[1] = angle + angleSize;
 			if (angleRange[1] > 180) {
 				angleRange[1] -= 360;
 			}

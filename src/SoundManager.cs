@@ -209,9 +209,8 @@ public class SoundManager : MonoBehaviour
             source.spatialBlend = spatialBlend;
             source.Play();
             _instance.playingSources.Add(source);
-            // Stores volume already scaled by sfxVolume, so a sound started while muted stays
-            // silent even after SFX is turned back on.
-            _instance.playingVolumes.Add(source.volume);
+            // Stores the volume before sfxVolume, which Update multiplies in each frame.
+            _instance.playingVolumes.Add(volume < 0 ? _instance.defaultVolumeDictionary[soundName] : volume);
         }
 
         return source;
@@ -260,6 +259,11 @@ public class SoundManager : MonoBehaviour
                 DontDestroyOnLoad(_instance.playingSources[i]);
             }
             
+            // Sounds still carried over from an earlier scene stay in the list.
+            if (_instance.sourcesFromPreviousScene != null)
+            {
+                _instance.playingSources.AddRange(_instance.sourcesFromPreviousScene);
+            }
             _instance.sourcesFromPreviousScene = _instance.playingSources;
             // Fresh lists so Update no longer touches the carried-over sources.
             _instance.playingSources = new List<AudioSource>(4); ;

@@ -245,8 +245,9 @@ public class Walker : MonoBehaviour, NodeOccupier {
             return this.gameObject;
         }
 
-		// Standing on the node: shifts its claim to the target node it was heading for.
-		if (currentNode == previousNode) { //Back up a bit
+		// Standing on the node: shifts its claim to the target node it was heading for; with no
+		// target (paused on a button or idle) it stays on its node.
+		if (currentNode == previousNode && targetNode) { //Back up a bit
 			currentNode.SetOccupiedBy(null);
 			targetNode.SetOccupiedBy(this.gameObject);
 			((Triggerable)currentNode).Untrigger(gameObject);
@@ -255,13 +256,13 @@ public class Walker : MonoBehaviour, NodeOccupier {
 			currentNodeTriggered = false;
 			currentNodePreviousYRot = currentNode.transform.rotation.eulerAngles.y;
 		} else if (currentNode == targetNode) { //Move towards the last node
-			targetNode.SetOccupiedBy(gameObject);
+			previousNode.SetOccupiedBy(gameObject);
 			targetNode = previousNode;
 			relativePositionFromCurrentNode = currentNode.GetPosition() + relativePositionFromCurrentNode - targetNode.GetPosition();
 			currentNode = targetNode;
 			currentNodeTriggered = false;
 			currentNodePreviousYRot = currentNode.transform.rotation.eulerAngles.y;
-		} else {
+		} else if (targetNode) {
 			currentNode = null;
 		}
         return null;

@@ -323,8 +323,9 @@ public class uiController : MonoBehaviour
             GameController.StartLevel();
             ShowInGameUI(true);
         }
-        // Stops the tap-to-start and level card fades; the cutscene card fade is not stopped here.
+        // Stops the tap-to-start and both title card fades.
         levelTitleCardReveal.Stop();
+        cutsceneTitleCardReveal.Stop();
         tapToStartReveal.Stop();
     }
 

@@ -273,6 +273,33 @@ public class GridTests : World
 	}
 
 	[Fact]
+	public void WalkerPausedOnARemovedNodeStaysOnIt()
+	{
+		Node[] row = Grid(new Vector3(0, 0, 0), new Vector3(1, 0, 0));
+		row[1].trigger = Make("Button", row[1].transform, row[1].transform.position).AddComponent<Trigger>();
+		Walker walker = MakeWalker(row[0].GetPosition());
+		walker.gameObject.SetActive(true);
+		Host.Frames(16);
+		row[1].gameObject.SetActive(false);
+		Assert.False(row[0].IsConnectedTo(row[1]));
+		Host.Frames(20);
+		Assert.Same(row[1], walker.GetCurrentNode());
+	}
+
+	[Fact]
+	public void WalkerPastHalfwayBacksOntoItsPreviousNodeWhenTheNextIsRemoved()
+	{
+		Node[] row = Grid(new Vector3(0, 0, 0), new Vector3(1, 0, 0));
+		Walker walker = MakeWalker(row[0].GetPosition());
+		walker.gameObject.SetActive(true);
+		Host.Frames(11);
+		Assert.Same(row[1], walker.GetCurrentNode());
+		row[1].gameObject.SetActive(false);
+		Assert.Same(row[0], walker.GetCurrentNode());
+		Assert.Same(walker.gameObject, row[0].GetOccupiedBy());
+	}
+
+	[Fact]
 	public void GhostWalkerPressesOnlyInShadow()
 	{
 		GameObject root = Make("Ghosts");
@@ -352,6 +379,41 @@ public class GridTests : World
 		Assert.Same(phantom.gameObject, row[1].GetOccupiedBy());
 		Assert.Equal(row[1].transform.position, phantom.transform.GetChild(1).position);
 		Assert.True(phantom.transform.GetChild(0).gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void PhantomPastHalfwayTurnsBackWhereItsStepWouldBeLit()
+	{
+		Node[] row = Grid(new Vector3(0, 0, 0), new Vector3(1, 0, 0));
+		// Its range reaches only ghosts between x 0.6 and 0.9.
+		Light light = Make("Light", null, new Vector3(0.75f, 0, -3)).AddComponent<Light>();
+		light.range = 2.5037f;
+		light.gameObject.SetActive(true);
+		Phantom phantom = MakePhantom(row, light);
+		Transform ghost = phantom.transform.GetChild(0);
+		float furthest = 0;
+		for (int i = 0; i < 40; i++) {
+			Host.Frame();
+			furthest = Mathf.Max(furthest, ghost.position.x);
+		}
+		Assert.InRange(furthest, 0.5f, 0.7f);
+		Assert.True(ghost.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void PhantomWhoseNodeReturnsOutsideItsAllowedNodesStaysIdle()
+	{
+		Node[] row = Grid(new Vector3(0, 0, 0), new Vector3(1, 0, 0));
+		Light light = Make("Light", null, new Vector3(0, 1, 0)).AddComponent<Light>();
+		light.enabled = false;
+		light.gameObject.SetActive(true);
+		Phantom phantom = MakePhantom(new[] { row[1] }, light, row[0]);
+		Host.Frame();
+		row[1].gameObject.SetActive(false);
+		Host.Frame();
+		row[1].gameObject.SetActive(true);
+		Host.Frames(30);
+		Assert.Null(row[0].GetOccupiedBy());
 	}
 
 	[Fact]

@@ -136,6 +136,8 @@ public class LevelFlowTests : World
 		GlobalController.HandleLevelStart();
 		Assert.Equal((4, 19), (PlayerPrefs.GetInt("Level"), PlayerPrefs.GetInt("UnlockedLevel")));
 		Assert.Equal((2, 5), ((int)GlobalController.unlockedWorld, GlobalController.unlockedLevelNumberWithinWorld));
+		MakeGlobal();
+		Assert.Equal((4, 19), (GlobalController.currentLevel, GlobalController.maxLevel));
 	}
 
 	static Light LevelLight() => At(0, 0).transform.root.GetComponentInChildren<Light>();
@@ -235,6 +237,7 @@ public class LevelFlowTests : World
 	public void CutscenePlaysItsMomentsAfterTheTapThenFadesToTheNextScene()
 	{
 		StartScene();
+		Opening.ui.cutsceneTitleCard.GetComponentInChildren<UI_RevealAfterSeconds>().waitingPeriodInSeconds = 1.5f;
 		Load(5, BuildCutscene);
 		Assert.True(Opening.ui.cutsceneTitleCard.interactable);
 		Assert.False(actor.enabled);
@@ -247,6 +250,7 @@ public class LevelFlowTests : World
 		Assert.False(turnedOff.activeSelf);
 		Host.Frames(30);
 		Assert.Equal(4f, resized.range, 3);
+		Assert.Equal(0f, Opening.ui.cutsceneTitleCard.alpha);
 		Host.Frames(30);
 		Assert.Equal(1.867f, resized.range, 2);
 		Host.Frames(16);

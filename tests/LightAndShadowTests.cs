@@ -26,6 +26,7 @@ public class LightAndShadowTests : World
 	[InlineData("one blocker", true)]
 	[InlineData("merged arcs", true)]
 	[InlineData("one of two halves", false)]
+	[InlineData("narrower than the target", false)]
 	[InlineData("no blocker", false)]
 	[InlineData("out of range", true)]
 	[InlineData("disabled light", true)]
@@ -38,6 +39,7 @@ public class LightAndShadowTests : World
 			"one blocker" or "disabled light" => new[] { Blocker(new Vector3(0, 0, 2), new Vector3(2, 4, 0.5f)) },
 			"merged arcs" => new[] { Blocker(new Vector3(-0.5f, 0, 2), new Vector3(1.1f, 4, 0.5f)), Blocker(new Vector3(0.5f, 0, 2), new Vector3(1.1f, 4, 0.5f)) },
 			"one of two halves" => new[] { Blocker(new Vector3(-0.5f, 0, 2), new Vector3(1.1f, 4, 0.5f)) },
+			"narrower than the target" => new[] { Blocker(new Vector3(0, 0, 2), new Vector3(0.5f, 4, 0.5f)) },
 			"low blocker" => new[] { Blocker(new Vector3(0, 0, 2), new Vector3(2, 0.2f, 0.5f)) },
 			_ => new GameObject[0],
 		};
@@ -142,14 +144,14 @@ public class LightAndShadowTests : World
 		Assert.Equal(2, ActiveState(monolith));
 	}
 
-	/// <summary>Level 2 holds a portal monolith at (1, 0, 0) with a blocker east of it, the master north-east of both.</summary>
-	static PortalMonolith Portal(PortalMonolith.loopingBehavior behaviour, out GameObject master)
+	/// <summary>Level 2 holds a portal monolith at (1, 0, 0) with a blocker east of it (or at the given places), the master north-east of both.</summary>
+	static PortalMonolith Portal(PortalMonolith.loopingBehavior behaviour, out GameObject master, params Vector3[] blockers)
 	{
 		Started();
 		master = Make("Master", null, new Vector3(4, 0, 1));
 		master.SetActive(true);
 		PortalMonolith portal = Monolith<PortalMonolith>(3);
-		portal.blockers = new[] { Blocker(new Vector3(2.5f, 0, 0), Vector3.one) };
+		portal.blockers = System.Array.ConvertAll(blockers.Length > 0 ? blockers : new[] { new Vector3(2.5f, 0, 0) }, p => Blocker(p, Vector3.one));
 		(portal.behaviour, portal.masterObject) = (behaviour, master);
 		portal.gameObject.SetActive(true);
 		Host.Frame();
@@ -183,6 +185,17 @@ public class LightAndShadowTests : World
 			Go(master, new Vector3(1, 0, -4), new Vector3(-2, 0, 0), new Vector3(1, 0, 4), new Vector3(4, 0, 1));
 		}
 		Assert.Equal(states, seen);
+	}
+
+	[Fact]
+	public void PortalMonolithCrossingTwoBearingsAtOnceFromItsSecondToLastStateWraps()
+	{
+		PortalMonolith portal = Portal(PortalMonolith.loopingBehavior.Loops, out GameObject master,
+			new Vector3(2.5f, 0, 0), new Vector3(1 + Mathf.Sqrt(3), 0, -1), new Vector3(2, 0, -Mathf.Sqrt(3)));
+		Go(master, new Vector3(4, 0, -1));
+		Assert.Equal(1, ActiveState(portal));
+		Go(master, new Vector3(1, 0, -4));
+		Assert.Equal(0, ActiveState(portal));
 	}
 
 	[Fact]

@@ -72,8 +72,8 @@ public class MenuTests : World
 	static GameObject[] worlds;
 	static GameObject quad1;
 
-	/// <summary>A canvas per world of the data, each a name label and ten levels of three markers (locked, current, finished).</summary>
-	static void BuildLevelSelect()
+	/// <summary>A canvas per world (by default one per world of the data), each a name label and ten levels of three markers (locked, current, finished).</summary>
+	static void BuildLevelSelect(int count = 4)
 	{
 		GameObject root = Make("LevelSelect");
 		Camera Cam(string name) {
@@ -85,7 +85,7 @@ public class MenuTests : World
 		GameObject canvas = Opening.Make("Canvas", root.transform, rect: true);
 		canvas.AddComponent<Canvas>();
 		((RectTransform)canvas.transform).sizeDelta = new Vector2(800, 600);
-		worlds = new GameObject[4];
+		worlds = new GameObject[count];
 		for (int w = 0; w < worlds.Length; w++) {
 			worlds[w] = Make("World " + w, root.transform);
 			worlds[w].AddComponent<alignQuadToCamera>().cam = cam1;
@@ -119,11 +119,12 @@ public class MenuTests : World
 		root.SetActive(true);
 	}
 
-	/// <summary>The level select (scene 20) on the game's own progress: its furthest level is 18, the fifth of world 2.</summary>
+	/// <summary>The level select (scene 20) on saved progress: the furthest level is 18, the fifth of world 2.</summary>
 	static void LevelSelect()
 	{
+		PlayerPrefs.SetInt("UnlockedLevel", 18);
 		StartScene();
-		Load(20, BuildLevelSelect);
+		Load(20, () => BuildLevelSelect());
 	}
 
 	static float Marker(int world, int level, int marker) => worlds[world].transform.GetChild(level).GetChild(marker).GetComponent<CanvasGroup>().alpha;
@@ -144,22 +145,42 @@ public class MenuTests : World
 		Assert.Equal(new Vector3(7.5f, 10, 1), quad1.transform.localScale);
 	}
 
-	[Fact]
-	public void LevelSelectSwipeUpSettlesOnTheNextWorld()
+	static void SwipeUp()
 	{
-		LevelSelect();
 		Host.SetPointer(400, 300, true);
 		Host.Frame();
 		for (int y = 280; y >= 200; y -= 20) {
 			Host.SetPointer(400, y, true);
 			Host.Frame();
 		}
+	}
+
+	[Fact]
+	public void LevelSelectWithTheLastWorldUnlockedLocksNoneAndSwipesNoFurther()
+	{
+		PlayerPrefs.SetInt("Level", 18);
+		PlayerPrefs.SetInt("UnlockedLevel", 18);
+		StartScene();
+		Load(20, () => BuildLevelSelect(3));
+		Assert.Equal((0f, 1f, 0f), (Marker(2, 5, 0), Marker(2, 5, 1), Marker(2, 5, 2)));
+		SwipeUp();
+		Host.SetPointer(400, 200, false);
+		Host.Frames(30);
+		Assert.Equal(2, LevelSelectManager.GetCurrentWorld());
+	}
+
+	[Fact]
+	public void LevelSelectSwipeUpSettlesOnTheNextWorld()
+	{
+		LevelSelect();
+		SwipeUp();
 		Assert.NotEqual(0f, manager.shadowTriangle.transform.eulerAngles.z);
 		Host.SetPointer(400, 200, false);
 		Host.Frames(30);
 		Assert.Equal(1, LevelSelectManager.GetCurrentWorld());
 		Assert.Equal(-5f, manager.cam1.transform.position.x);
 		Assert.Equal(1f, manager.downArrow.alpha);
+		Assert.True(quad1.transform.position.z < 3);
 	}
 
 	static MainMenuCam menu;
@@ -220,6 +241,9 @@ public class MenuTests : World
 		Assert.Equal(new[] { true, true, true, false }, System.Array.ConvertAll(menu.forestLevels, l => l.gameObject.activeSelf));
 		menu.SettingsButtonClick();
 		Assert.Equal((0f, "World 0"), (menu.transform.position.x, menu.WorldName.text));
+		Host.Frame();
+		Press(KeyCode.LeftArrow);
+		Assert.Equal(0, menu.currentCameraPosition);
 
 		// The third forest level is build index 4, reached through the forest's loading scene.
 		menu.forestLevels[2].GoToMyLevel();

@@ -11,6 +11,6 @@ public class OpeningTests : World
 		Assert.Contains("Title card: World 1, Level 1", log);
 		Assert.Contains("Level ends", log);
 		Assert.Equal(2, PlayerPrefs.GetInt("Level"));
-		Assert.Equal(18, PlayerPrefs.GetInt("UnlockedLevel"));
+		Assert.Equal(2, PlayerPrefs.GetInt("UnlockedLevel"));
 	}
 }

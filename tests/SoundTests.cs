@@ -50,7 +50,11 @@ public class SoundTests : World
 		Sounds("Chime");
 		Assert.Equal(0.3f, SoundManager.PlaySound("Chime", 0.3f).volume);
 		GlobalController.ToggleSFX();
-		Assert.Equal(0f, SoundManager.PlaySound("Chime").volume);
+		AudioSource muted = SoundManager.PlaySound("Chime");
+		Assert.Equal(0f, muted.volume);
+		GlobalController.ToggleSFX();
+		Host.Frame();
+		Assert.Equal(0.5f, muted.volume);
 	}
 
 	[Fact]
@@ -229,6 +233,22 @@ public class SoundTests : World
 		Host.Frames(15);
 		Assert.Equal(0.3f, hum.volume, 3);
 		Host.Frames(15);
+		Assert.False(hum.isPlaying || hum.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void ContinuingSoundWithoutEaseStopsItsLoopAtOnce()
+	{
+		Sounds("Hum");
+		GameObject go = Make("Machine");
+		go.AddComponent<ContinuingSound>().duringSound = "Hum";
+		go.SetActive(true);
+		Host.Frame();
+		((Triggerable)go.GetComponent<ContinuingSound>()).Trigger(null);
+		AudioSource hum = Assert.Single(Playing("Hum"));
+		Assert.Equal(0.5f, hum.volume);
+		((Triggerable)go.GetComponent<ContinuingSound>()).Untrigger(null);
+		Host.Frame();
 		Assert.False(hum.isPlaying || hum.gameObject.activeSelf);
 	}
 }
