@@ -99,7 +99,9 @@ public class DraggableRotate : Shaker, Triggerable {
 					} else if (rotateIn == Vector3.up) {
 						newRotation = Mathf.Atan2(myPos.z + transform.position.z - diff.z, myPos.x + transform.position.x - diff.x);
 					} else if (rotateIn == Vector3.forward) {
-						newRotation = Mathf.Atan2(myPos.y + transform.position.y - diff.y, myPos.x + transform.position.x - diff.x);
+						// Negated: Atan2(y, x) grows with a positive turn about forward, the other
+						// axes' angles with a negative one.
+						newRotation = -Mathf.Atan2(myPos.y + transform.position.y - diff.y, myPos.x + transform.position.x - diff.x);
 					}
 
 					// This wraps the change into [-π, π] so crossing the Atan2 seam does not spin
@@ -165,6 +167,7 @@ public class DraggableRotate : Shaker, Triggerable {
 		// EndDrag clears loop, so the source is handed back once it finishes its last pass.
 		if (duringSource && !duringSource.isPlaying) {
 			SoundManager.ReturnAudioSource(duringSource);
+			duringSource = null;
 		}
 	}
 
@@ -196,7 +199,7 @@ public class DraggableRotate : Shaker, Triggerable {
 			} else if (rotateIn == Vector3.up) {
 				lastRotation = Mathf.Atan2(myPos.z + transform.position.z - pos.z, myPos.x + transform.position.x - pos.x);
 			} else if (rotateIn == Vector3.forward) {
-				lastRotation = Mathf.Atan2(myPos.y + transform.position.y - pos.y, myPos.x + transform.position.x - pos.x);
+				lastRotation = -Mathf.Atan2(myPos.y + transform.position.y - pos.y, myPos.x + transform.position.x - pos.x);
 			}
 		}
 		// Nodes are disconnected for the duration of the turn; LockToGrid rebuilds their edges

@@ -17,7 +17,9 @@ public class Follow : MonoBehaviour {
 	private Node[] nodes;
 	
 	void OnEnable () {
-		// Update runs here, before Start, so it uses the previous position from the last enable.
+		// Update runs here, before Start, so it uses the previous position from the last enable;
+		// the first enable takes Start's position first, so nothing moves.
+		if (nodes == null) Start();
 		Update();
 		nodes = transform.GetComponentsInChildren<Node>();
 	}

@@ -216,6 +216,8 @@ public class InvertedDraggable : MonoBehaviour, Triggerable {
 						draggingIdx = (sbyte)System.Array.IndexOf(objectsToMove, draggingObject);
 						draggingObject = draggingObject.transform.parent.gameObject;
 					} 
+					// A hit on no part of the group grabs nothing.
+					if (draggingIdx < 0) return;
 					startLocation = allPositions[draggingIdx];
 				}
 
@@ -339,8 +341,11 @@ public class InvertedDraggable : MonoBehaviour, Triggerable {
 			if(relations[i].lockWithShadow) {
 				// Shadow-locked parts snap to their own grid of roundTo times scale, and the
 				// change is added to offsets.
+				// A grid of 0 (roundTo or scale 0) leaves the part where it is.
 				float roundIn = Mathf.Abs(roundTo * relations[i].scale);
-				allPositions[i] = RealDraggable.SetAxisValue(axis, allPositions[i], Mathf.Round(RealDraggable.GetAxisValue(axis, allPositions[i]) / roundIn) * roundIn);
+				if (roundIn > 0) {
+					allPositions[i] = RealDraggable.SetAxisValue(axis, allPositions[i], Mathf.Round(RealDraggable.GetAxisValue(axis, allPositions[i]) / roundIn) * roundIn);
+				}
 				float difference = RealDraggable.GetAxisValue(axis, allPositions[i] - objectsToMove[i].transform.localPosition);
 				offsets[i] += difference;
 				objectsToMove[i].transform.localPosition = allPositions[i];

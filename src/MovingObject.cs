@@ -85,8 +85,8 @@ public class MovingObject : Shaker, Triggerable {
 			if(sounds.Length > curChild) {
 				SoundManager.PlaySoundAt(sounds[curChild], transform.position, .5f, -1f, 1f, 0f);
 			}
-			// Nodes are disconnected only when a move starts from rest. A retarget in mid-move
-			// skips the index-0 case and aims at child 0's own current position.
+			// Nodes are disconnected only when a move starts from rest; a retarget in mid-move
+			// also aims index 0 at the starting position.
 			if(myPos == targetPos) {
 				curChild = (curChild + 1) % transform.childCount;
 
@@ -98,7 +98,7 @@ public class MovingObject : Shaker, Triggerable {
 				Node.DisconnectGroup(nodes);
 			} else {
 				curChild = (curChild + 1) % transform.childCount;
-				targetPos = transform.GetChild(curChild).localPosition;
+				targetPos = curChild == 0 ? startingPosition : transform.GetChild(curChild).localPosition;
 			}
 			StartShake(shakeTimer, shakeRadius);
 			SetAmbientShake(duringShakeRadius);
@@ -123,7 +123,7 @@ public class MovingObject : Shaker, Triggerable {
 				Node.DisconnectGroup(nodes);
 			} else {
 				curChild = (curChild - 1 + transform.childCount) % transform.childCount;
-				targetPos = transform.GetChild(curChild).localPosition;
+				targetPos = curChild == 0 ? startingPosition : transform.GetChild(curChild).localPosition;
 			}
 			StartShake(shakeTimer, shakeRadius);
 			SetAmbientShake(duringShakeRadius);

@@ -164,7 +164,7 @@ public class RealDraggable : Shaker, Triggerable {
 	private void ToggleDraggable() {
 		isDraggable = !isDraggable;
 
-		if (!isDraggable && dragging) {
+		if (!isDraggable && (dragging || clickHolding)) {
 			if (dragging) {
 				EndDrag();
 			}

@@ -42,7 +42,9 @@ public class RealDraggableRotate : RealDraggable {
             rotation = Mathf.Atan2(myPos.z + transform.position.z - clickPoint.z, myPos.x + transform.position.x - clickPoint.x);
           break;
           case Axis.Z:
-            rotation = Mathf.Atan2(myPos.y + transform.position.y - clickPoint.y, myPos.x + transform.position.x - clickPoint.x);
+            // Negated: Atan2(y, x) grows with a positive turn about forward, the other axes'
+            // angles with a negative one.
+            rotation = -Mathf.Atan2(myPos.y + transform.position.y - clickPoint.y, myPos.x + transform.position.x - clickPoint.x);
           break;
         }
 
@@ -180,7 +182,7 @@ public class RealDraggableRotate : RealDraggable {
           lastRotation = Mathf.Atan2(myPos.z + transform.position.z - clickPlanePoint.z, myPos.x + transform.position.x - clickPlanePoint.x);
         break;
         case Axis.Z:
-          lastRotation = Mathf.Atan2(myPos.y + transform.position.y - clickPlanePoint.y, myPos.x + transform.position.x - clickPlanePoint.x);
+          lastRotation = -Mathf.Atan2(myPos.y + transform.position.y - clickPlanePoint.y, myPos.x + transform.position.x - clickPlanePoint.x);
         break;
       }
     }

@@ -177,7 +177,7 @@ public class RealNormalDraggable : RealDraggable, NodeOccupier {
           // Offset from the node shrinks from the release offset to zero over snapBackTime.
           myPos = myNode.GetPosition() - transform.position + Vector3.Lerp(Vector3.zero, relativeTargetPosition, snapBackTimer / snapBackTime);
         }
-      } else {
+      } else if (myNode) {
         myPos = myNode.GetPosition() - transform.position;
       }
 
@@ -221,8 +221,9 @@ public class RealNormalDraggable : RealDraggable, NodeOccupier {
     }
 
     Vector3 tempEuler = objectToMove.transform.rotation.eulerAngles;
-    // Yaw always follows the node's yaw, whatever lean or easing set above.
-    tempEuler.y = myNode.gameObject.transform.rotation.eulerAngles.y;
+    // Yaw follows the node's yaw, whatever lean or easing set above, while it has a node.
+    if (myNode)
+      tempEuler.y = myNode.gameObject.transform.rotation.eulerAngles.y;
     objectToMove.transform.rotation = Quaternion.Euler(tempEuler);
   }
 
@@ -264,8 +265,10 @@ public class RealNormalDraggable : RealDraggable, NodeOccupier {
 
   void EndDrag() {
     base.EndDrag();
-    relativeTargetPosition = transform.position + myPos - myNode.GetPosition();
-    snapBackTimer = snapBackTime;
+    if (myNode) {
+      relativeTargetPosition = transform.position + myPos - myNode.GetPosition();
+      snapBackTimer = snapBackTime;
+    }
     if(playerInDanger) {
       playerInDanger = false;
       Player.SetDanger(false);

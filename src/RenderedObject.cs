@@ -33,9 +33,10 @@ public class RenderedObject : MonoBehaviour {
 		_propBlock = new MaterialPropertyBlock();
 		_renderer = transform.GetComponent<Renderer>();
 		MeshFilter mF = transform.GetComponent<MeshFilter>();
-		_mesh = transform.GetComponent<MeshFilter>().sharedMesh;
-		// Vertex colours are sized from the shared mesh, so this component changes the mesh asset
-		// used by every renderer that shares it.
+		// Each object colours its own copy of the mesh, so objects sharing a mesh keep their own
+		// colours and the mesh asset is left as it is.
+		_mesh = Instantiate(mF.sharedMesh);
+		mF.sharedMesh = _mesh;
 		colors = new Color[_mesh.vertices.Length];
 		normals = _mesh.normals;
 		// Squaring each normal component makes the weights non-negative and sum to 1 for unit

@@ -56,8 +56,10 @@ public class RotatingObject : MonoBehaviour, Triggerable {
         clockwise = !clockwise;
     }
 
-    if(duringSource && !duringSource.isPlaying)
+    if(duringSource && !duringSource.isPlaying) {
       SoundManager.ReturnAudioSource(duringSource);
+      duringSource = null;
+    }
   }
 
   void DoStartSounds() {

@@ -130,12 +130,13 @@ public class TriggeredObject : MonoBehaviour, Triggerable {
 			gameObject.SetActive(!gameObject.activeSelf);
 			break;
 		case triggerBehavior.ToggleChild:
-			// With loopChildren false the index runs past the last child and GetChild will throw
-			// on the next step.
+			// With loopChildren false the last child stays on once reached.
 			transform.GetChild(curChild).gameObject.SetActive(false);
 			curChild++;
 			if (curChild >= transform.childCount && loopChildren) {
 				curChild = 0;
+			} else if (curChild >= transform.childCount) {
+				curChild = (byte)(transform.childCount - 1);
 			}
 			transform.GetChild(curChild).gameObject.SetActive(true);
 			break;

@@ -193,6 +193,7 @@ public class floatingDraggable : MonoBehaviour, Triggerable {
 		objectToMove.transform.localPosition = myPos;
 		if (duringSource && !duringSource.isPlaying) {
 			SoundManager.ReturnAudioSource(duringSource);
+			duringSource = null;
 		}
 	}
 

@@ -108,6 +108,19 @@ public class DraggableTests : World
 	}
 
 	[Fact]
+	public void NormalPieceKeptWhenItsNodeGoesMidLeanStraightensOnRelease()
+	{
+		Started();
+		RealNormalDraggable piece = Piece<RealNormalDraggable>(Vector3.zero, At(1, 0).GetPosition(), p => p.disappearOnNodeRemove = false);
+		At(1, 1).SetOccupiedBy(Make("Rock"));
+		Drag(new Vector3(1, 0, 0), new Vector3(0.2f, 0, 0));
+		At(1, 0).gameObject.SetActive(false);
+		Release(60);
+		Assert.True(piece.gameObject.activeSelf);
+		Assert.Equal(Vector3.zero, piece.transform.GetChild(0).eulerAngles);
+	}
+
+	[Fact]
 	public void NormalPieceHidesWithItsNodeAndComesBack()
 	{
 		Started();
@@ -201,7 +214,8 @@ public class DraggableTests : World
 	[Theory]
 	[InlineData(false, 1, 1)]
 	[InlineData(true, 1, 2)]
-	public void InvertedPieceMovesItsPartsByTheirScales(bool shadowLocked, float first, float second)
+	[InlineData(true, 1.2f, 2, 0)]
+	public void InvertedPieceMovesItsPartsByTheirScales(bool shadowLocked, float first, float second, float roundTo = 1)
 	{
 		Started();
 		Light light = Make("Light", null, new Vector3(0, 1, -2)).AddComponent<Light>();
@@ -218,7 +232,7 @@ public class DraggableTests : World
 			new InvertedDraggable.Relation { minRelPos = -2, maxRelPos = 2, triggerOnDrag = new GameObject[0] },
 			new InvertedDraggable.Relation { scale = -1, minRelPos = 0, maxRelPos = 4, lockWithShadow = shadowLocked, triggerOnDrag = new GameObject[0] },
 		};
-		(piece.roundTo, piece.lights) = (1, new[] { light.gameObject });
+		(piece.roundTo, piece.lights) = (roundTo, new[] { light.gameObject });
 		go.SetActive(true);
 		Host.Frame();
 		Drag(new Vector3(0, 0, -2), new Vector3(1.2f, 0, -2));
@@ -231,13 +245,33 @@ public class DraggableTests : World
 	public void OldRotatingPieceTurnsAndSettlesOnARightAngle()
 	{
 		Started();
-		DraggableRotate piece = Piece<DraggableRotate>(Vector3.zero, new Vector3(1, 0, -1), d => d.grabSound = "Grab");
+		DraggableRotate piece = Piece<DraggableRotate>(Vector3.zero, new Vector3(1, 0, -1), d => (d.grabSound, d.duringSound) = ("Grab", "During"));
 		Turn(new Vector3(1, 0, -1), 80);
 		Assert.Equal(Grabbed, BodyColor(piece));
 		Assert.NotEmpty(Playing("Grab"));
 		Release(90);
 		Assert.Equal(270f, piece.transform.GetChild(0).eulerAngles.y, 3);
 		Assert.NotEqual(Grabbed, BodyColor(piece));
+		Assert.True(TakenSourcesStayActive("Hit"));
+	}
+
+	[Theory]
+	[InlineData(true)]
+	[InlineData(false)]
+	public void RotatingPieceAboutTheForwardAxisTurnsWithThePointer(bool old)
+	{
+		Started();
+		(Camera.main.transform.position, Camera.main.transform.rotation) = (new Vector3(1, 0, -10), Quaternion.identity);
+		Component piece = old
+			? Piece<DraggableRotate>(Vector3.zero, new Vector3(1, 0, -1), d => d.rotateIn = Vector3.forward)
+			: Piece<RealDraggableRotate>(Vector3.zero, new Vector3(1, 0, -1), d => d.axis = RealDraggable.Axis.Z);
+		float pixelsPerUnit = Opening.SCREEN_HEIGHT / 2f / Camera.main.orthographicSize;
+		// The pointer turns anticlockwise on screen, from x toward y, about the body.
+		for (float a = 30; a <= 90; a += 10) {
+			Host.SetPointer(Opening.SCREEN_WIDTH / 2f + 0.3f * Mathf.Cos(a * Mathf.Deg2Rad) * pixelsPerUnit, Opening.SCREEN_HEIGHT / 2f + 0.3f * Mathf.Sin(a * Mathf.Deg2Rad) * pixelsPerUnit, true);
+			Host.Frame();
+		}
+		Assert.True(piece.transform.GetChild(0).right.y > 0.3f);
 	}
 
 	[Fact]
@@ -245,12 +279,13 @@ public class DraggableTests : World
 	{
 		Started();
 		floatingDraggable piece = Piece<floatingDraggable>(new Vector3(1, 0, -1), new Vector3(1, 0, -1), d => {
-			(d.moveIn, d.minRelPos, d.maxRelPos) = (Vector3.right, new Vector3(-1, 0, 0), new Vector3(1, 0, 0));
+			(d.moveIn, d.minRelPos, d.maxRelPos, d.duringSound) = (Vector3.right, new Vector3(-1, 0, 0), new Vector3(1, 0, 0), "During");
 		});
 		Drag(new Vector3(1, 0, -1), new Vector3(3, 0, -1));
 		Assert.Equal(1f, piece.transform.GetChild(0).localPosition.x, 3);
 		Drag(new Vector3(2, 0, -1), new Vector3(1.4f, 0, -1));
 		Release();
 		Assert.Equal(0f, piece.transform.GetChild(0).localPosition.x, 3);
+		Assert.True(TakenSourcesStayActive("Hit"));
 	}
 }

@@ -13,20 +13,24 @@ public class EffectsTests : World
 		Mesh mesh = new Mesh { normals = new[] { new Vector3(0.6f, 0.8f, 0), new Vector3(0, -1, 0), new Vector3(0, 0, 1) } };
 		mesh.vertices = new Vector3[3];
 		RenderedObject rendered = null;
-		// Two rocks share the mesh; the second colours it from the mesh's own normals, as the first did.
+		Mesh[] meshes = new Mesh[2];
+		// Two rocks share the mesh, each with its own forward colour; each colours its own copy.
 		for (int i = 0; i < 2; i++) {
 			GameObject go = Make("Rock");
 			go.AddComponent<MeshRenderer>();
-			go.AddComponent<MeshFilter>().sharedMesh = mesh;
+			MeshFilter filter = go.AddComponent<MeshFilter>();
+			filter.sharedMesh = mesh;
 			rendered = go.AddComponent<RenderedObject>();
-			rendered.renderProfile = new RenderedObject.RenderProfile(Color.white, null, new Color(1, 0, 0), new Color(0, 1, 0), new Color(0, 0, 1));
+			rendered.renderProfile = new RenderedObject.RenderProfile(Color.white, null, new Color(1, 0, 0), new Color(0, 1, 0), new Color(0, 0, 1 - i));
 			go.SetActive(true);
+			meshes[i] = filter.sharedMesh;
 		}
-		Assert.Equal((0.64f, 0.36f, 0f, 1f), ((float)Math.Round(mesh.colors[0].r, 4), (float)Math.Round(mesh.colors[0].g, 4), mesh.colors[0].b, mesh.colors[0].a));
-		Assert.Equal(new Color(1, 0, 0), mesh.colors[1]);
-		Assert.Equal(new Color(0, 0, 1), mesh.colors[2]);
+		Assert.Equal((0.64f, 0.36f, 0f, 1f), ((float)Math.Round(meshes[0].colors[0].r, 4), (float)Math.Round(meshes[0].colors[0].g, 4), meshes[0].colors[0].b, meshes[0].colors[0].a));
+		Assert.Equal(new Color(1, 0, 0), meshes[0].colors[1]);
+		Assert.Equal((new Color(0, 0, 1), new Color(0, 0, 0)), (meshes[0].colors[2], meshes[1].colors[2]));
+		Assert.Empty(mesh.colors);
 		rendered.SetShading(new Color(0, 0, 0), new Color(0, 0, 0), new Color(1, 1, 1));
-		Assert.Equal(new Color(1, 1, 1), mesh.colors[2]);
+		Assert.Equal(new Color(1, 1, 1), meshes[1].colors[2]);
 	}
 
 	[Fact]

@@ -39,16 +39,41 @@ public class MovingTests : World
 	}
 
 	[Theory]
+	[InlineData(false)]
+	[InlineData(true)]
+	public void MovingObjectSentBackMidMoveReturnsToItsStart(bool untrigger)
+	{
+		GameObject go = Make("Platform");
+		Make("Body", go.transform);
+		Make("Place 1", go.transform, new Vector3(2, 0, 0));
+		MovingObject moving = go.AddComponent<MovingObject>();
+		go.SetActive(true);
+		Host.Frame();
+		((Triggerable)moving).Trigger(null);
+		Host.Frames(12);
+		if (untrigger) ((Triggerable)moving).Untrigger(null);
+		else ((Triggerable)moving).Trigger(null);
+		Host.Frames(30);
+		Assert.Equal(Vector3.zero, moving.myPos);
+	}
+
+	[Theory]
 	[InlineData(false, 180)]
 	[InlineData(true, 0)]
 	public void RotatingObjectTurnsExactlyItsAmountAndBackWhenPingPong(bool pingPong, float after)
 	{
+		StartScene();
+		GameObject source = Make("Source");
+		source.AddComponent<AudioSource>();
+		PoolManager pool = Make("Pool").AddComponent<PoolManager>();
+		(pool.objectsInPool, pool.poolSizes) = (new[] { source }, new byte[] { 4 });
+		pool.gameObject.SetActive(true);
 		GameObject go = Make("Turntable");
 		GameObject body = Make("Body", go.transform);
 		Node arm = MakeNode(new Vector3(1, 0, 0), body.transform);
 		Node[] fixedNodes = Grid(new Vector3(0, 0, 2), new Vector3(2, 0, 0));
 		RotatingObject rotating = go.AddComponent<RotatingObject>();
-		rotating.pingPong = pingPong;
+		(rotating.pingPong, rotating.duringSound) = (pingPong, "ButtonPress");
 		go.SetActive(true);
 		Host.Frame();
 		((Triggerable)rotating).Trigger(null);
@@ -63,6 +88,7 @@ public class MovingTests : World
 		Assert.Equal(after, body.transform.eulerAngles.y, 3);
 		Assert.Equal(pingPong, arm.IsConnectedTo(fixedNodes[1]));
 		Assert.False(arm.IsConnectedTo(fixedNodes[0]));
+		Assert.True(TakenSourcesStayActive("ButtonPress"));
 	}
 
 	[Theory]
@@ -81,6 +107,7 @@ public class MovingTests : World
 		if (mode == Follow.followBehaviour.followMovement) follow.directionToFollow = new Vector3(1, 0, 1);
 		go.SetActive(true);
 		Host.Frame();
+		if (mode == Follow.followBehaviour.followMovement) Assert.Equal(Vector3.zero, go.transform.position);
 		go.transform.position = Vector3.zero;
 		go.transform.rotation = Quaternion.identity;
 		Host.Frame();

@@ -150,6 +150,11 @@ public class TriggerTests : World
 		Assert.Equal((false, true), (children[0].activeSelf, children[1].activeSelf));
 		((Triggerable)steps).Trigger(null);
 		Assert.Equal((true, false), (children[0].activeSelf, children[1].activeSelf));
+		// Without looping the last child stays on.
+		steps.loopChildren = false;
+		((Triggerable)steps).Trigger(null);
+		((Triggerable)steps).Trigger(null);
+		Assert.Equal((false, true), (children[0].activeSelf, children[1].activeSelf));
 	}
 
 	[Fact]

@@ -116,6 +116,15 @@ public abstract class World
 		Host.Frame();
 	}
 
+	/// <summary>Takes every free pooled source for the sound, then runs a frame: true when all are still active.</summary>
+	public static bool TakenSourcesStayActive(string sound)
+	{
+		var taken = new List<AudioSource>();
+		for (AudioSource s; (s = SoundManager.GetAudioSource(sound)) != null;) taken.Add(s);
+		Host.Frame();
+		return taken.TrueForAll(s => s.gameObject.activeSelf);
+	}
+
 	public static void Set(object target, string field, object value) =>
 		target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
 

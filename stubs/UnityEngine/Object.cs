@@ -45,9 +45,14 @@ namespace UnityEngine
 
 		internal Object MemberwiseCopy() => (Object)MemberwiseClone();
 
-		/// <summary>Clones a GameObject (or a component's GameObject) with its children and components.</summary>
+		/// <summary>Clones a GameObject (or a component's GameObject) with its children and components; any other Object (a Mesh) member-wise.</summary>
 		public static T Instantiate<T>(T original) where T : Object
 		{
+			if (original is not GameObject && original is not Component) {
+				Object copy = original.MemberwiseCopy();
+				copy.name = original.name + "(Clone)";
+				return (T)copy;
+			}
 			GameObject source = original as GameObject ?? (original as Component).gameObject;
 			var map = new Dictionary<Object, Object>();
 			GameObject clone = GameObject.CloneHierarchy(source, null, map);
