@@ -207,6 +207,10 @@ public class DraggableRotate : Shaker, Triggerable {
 		Node.DisconnectGroup(nodes);
 		SetAmbientShake(duringShakeRadius);
 		SoundManager.PlaySound(grabSound, -1, 1, 0);
+		// A sound still playing its last pass from the last drag goes back first.
+		if (duringSource) {
+			SoundManager.ReturnAudioSource(duringSource);
+		}
 		duringSource = SoundManager.GetAudioSource(duringSound, -1, 1, 0);
 		if (duringSource) {
 			duringSource.loop = true;

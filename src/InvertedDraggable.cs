@@ -293,6 +293,10 @@ public class InvertedDraggable : MonoBehaviour, Triggerable {
 		SoundManager.PlaySound(startDragSound, -1f, Random.Range(1f - pitchVariance, 1f + pitchVariance), 0f);
 		Node.DisconnectGroup(allNodes);
 
+		// A sound still fading from the last drag goes back first.
+		if(duringSource) {
+			SoundManager.ReturnAudioSource(duringSource);
+		}
 		duringSource = SoundManager.GetAudioSource(duringSound, -1f, 1f, 0f);
 		if(duringSource) {
 			duringSource.loop = true;

@@ -277,6 +277,10 @@ public class RealDraggable : Shaker, Triggerable {
 		StartShake(shakeTimer, shakeRadius);
 		SetAmbientShake(duringShakeRadius);
 
+		// A sound still fading from the last drag goes back first.
+		if (duringSource) {
+			SoundManager.ReturnAudioSource(duringSource);
+		}
 		duringSource = SoundManager.GetAudioSource(duringSound);
 		if (duringSource) {
 			duringSource.loop = true;

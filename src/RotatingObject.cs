@@ -64,6 +64,9 @@ public class RotatingObject : MonoBehaviour, Triggerable {
 
   void DoStartSounds() {
     SoundManager.PlaySound(startSound, -1f, 1f, 0f);
+    // A sound still playing its last pass from the last turn goes back first.
+    if(duringSource)
+      SoundManager.ReturnAudioSource(duringSource);
     duringSource = SoundManager.GetAudioSource(duringSound, -1f, 1f, 0f);
     if(duringSource) {
       duringSource.loop = true;

@@ -101,6 +101,10 @@ public class floatingDraggable : MonoBehaviour, Triggerable {
 					colorChangers[i].ChangeColorForward();
 				}
 				SoundManager.PlaySound(grabSound, -1, 1, 0);
+				// A sound still playing its last pass from the last drag goes back first.
+				if (duringSource) {
+					SoundManager.ReturnAudioSource(duringSource);
+				}
 				duringSource = SoundManager.GetAudioSource(duringSound, -1, 1, 0);
 				if (duringSource) {
 					duringSource.loop = true;
