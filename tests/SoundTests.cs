@@ -241,13 +241,14 @@ public class SoundTests : World
 	{
 		Sounds("Hum");
 		GameObject go = Make("Machine");
-		go.AddComponent<ContinuingSound>().duringSound = "Hum";
+		ContinuingSound sound = go.AddComponent<ContinuingSound>();
+		sound.duringSound = "Hum";
 		go.SetActive(true);
 		Host.Frame();
-		((Triggerable)go.GetComponent<ContinuingSound>()).Trigger(null);
+		((Triggerable)sound).Trigger(null);
 		AudioSource hum = Assert.Single(Playing("Hum"));
 		Assert.Equal(0.5f, hum.volume);
-		((Triggerable)go.GetComponent<ContinuingSound>()).Untrigger(null);
+		((Triggerable)sound).Untrigger(null);
 		Host.Frame();
 		Assert.False(hum.isPlaying || hum.gameObject.activeSelf);
 	}
