@@ -18,7 +18,7 @@ public class RealDraggableRotate : RealDraggable {
   // Use this for initialization
   void Awake() {
     base.Awake();
-    floorPlane = new Plane(GetRotationAngle(axis), transform.position + myPos);
+    floorPlane = new Plane(GetRotationAxis(axis), transform.position + myPos);
   }
 
   void Start() {
@@ -58,7 +58,7 @@ public class RealDraggableRotate : RealDraggable {
 
         // Each rotation direction can be disabled separately; a zero delta never rotates.
         if((deltaRotation > 0 && rotateClockwise) || (deltaRotation < 0 && rotateCounterClockwise))
-          objectToMove.transform.Rotate(GetRotationAngle(axis), deltaRotation * 180f / Mathf.PI);
+          objectToMove.transform.Rotate(GetRotationAxis(axis), deltaRotation * 180f / Mathf.PI);
 
         // Stored even when the turn was refused, so a blocked direction does not build up and jump
         // later.
@@ -94,7 +94,7 @@ public class RealDraggableRotate : RealDraggable {
       else
         wobbleRotSpeed += 0.025f;
 
-      objectToMove.transform.Rotate(GetRotationAngle(axis), wobbleRotSpeed);
+      objectToMove.transform.Rotate(GetRotationAxis(axis), wobbleRotSpeed);
     } else if(hasDragged) {
       float axisVal;
       bool isPositive = true;
@@ -124,9 +124,9 @@ public class RealDraggableRotate : RealDraggable {
         // Past half the lock angle the piece carries on to the next stop, otherwise it goes back;
         // orientationBackwards swaps the two.
         if((axisVal > angleToLock/2 && !orientationBackwards) || (axisVal < angleToLock/2 && orientationBackwards))
-          objectToMove.transform.Rotate(GetRotationAngle(axis), (isPositive ? 1 : -1) * rotateBackSpeed);
+          objectToMove.transform.Rotate(GetRotationAxis(axis), (isPositive ? 1 : -1) * rotateBackSpeed);
         else
-          objectToMove.transform.Rotate(GetRotationAngle(axis), (isPositive ? -1 : 1) * rotateBackSpeed);
+          objectToMove.transform.Rotate(GetRotationAxis(axis), (isPositive ? -1 : 1) * rotateBackSpeed);
 
         rotateBackSpeed += 0.1f;
       }
@@ -190,7 +190,7 @@ public class RealDraggableRotate : RealDraggable {
   /// <summary>
   /// Unknown axis gives a zero vector, which makes Rotate do nothing.
   /// </summary>
-  public static Vector3 GetRotationAngle(RealDraggable.Axis a) {
+  public static Vector3 GetRotationAxis(RealDraggable.Axis a) {
     switch(a) {
       case RealDraggable.Axis.X:
         return Vector3.right;

@@ -45,7 +45,7 @@ public class RotatingObject : MonoBehaviour, Triggerable {
         if(duringSource)
           duringSource.loop = false;
       }
-      objectToMove.transform.Rotate(RealDraggableRotate.GetRotationAngle(axis), (clockwise ? -1 : 1) * amt);
+      objectToMove.transform.Rotate(RealDraggableRotate.GetRotationAxis(axis), (clockwise ? -1 : 1) * amt);
       amountRotated += amt;
       // Edges are rebuilt once the last step has turned, so the nodes join where they end.
       if(amt == leftToMove)
