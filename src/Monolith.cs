@@ -36,8 +36,8 @@ public class Monolith : MonoBehaviour {
 	}
 
 	private void Toggle(sbyte amount) {
-		Node e = null;
-		Node f = null;
+		Node previousNode = null;
+		Node nextNode = null;
 		if (nodes.Length <= curChild) {
 			Debug.Log("THIS SHOULD NEVER HAPPEN");
 			Debug.Log("Array Length " + nodes.Length + ", " + curChild);
@@ -45,8 +45,8 @@ public class Monolith : MonoBehaviour {
 		// Neighbours are saved from the old segment before it is deactivated, and only when the
 		// segment holds exactly one node.
 		if (nodes[curChild].Length == 1) {
-			e = nodes[curChild][0].GetPreviousNode();
-			f = nodes[curChild][0].GetNextNode();
+			previousNode = nodes[curChild][0].GetPreviousNode();
+			nextNode = nodes[curChild][0].GetNextNode();
 		}
 		transform.GetChild(curChild).gameObject.SetActive(false);
 		// Boomerangs reverses direction at either end; any other behaviour wraps around. Example:
@@ -70,9 +70,9 @@ public class Monolith : MonoBehaviour {
 		}
 		transform.GetChild(curChild).gameObject.SetActive(true);
 		if (nodes[curChild].Length == 1) {
-			nodes[curChild][0].SetNextNode(f);
-			if (e != null) {
-				e.SetNextNode(nodes[curChild][0]);
+			nodes[curChild][0].SetNextNode(nextNode);
+			if (previousNode != null) {
+				previousNode.SetNextNode(nodes[curChild][0]);
 			}
 		}
 	}
