@@ -82,14 +82,14 @@ public class PoolManager : MonoBehaviour
     /// <returns>A byte that specifies the index of the new pool that this object was added to</returns>
     public static byte AddObjectToPool(GameObject go, byte poolSize)
     {
-        GameObject[] stuff = new GameObject[poolSize];
+        GameObject[] pool = new GameObject[poolSize];
         for (byte i = 0; i < poolSize; i++)
         {
-            stuff[i] = Instantiate(go);
-            stuff[i].SetActive(false);
-            stuff[i].transform.SetParent(_instance.transform);
+            pool[i] = Instantiate(go);
+            pool[i].SetActive(false);
+            pool[i].transform.SetParent(_instance.transform);
         }
-        _instance.pools.Add(stuff);
+        _instance.pools.Add(pool);
         // Pool indices are bytes, so more than 256 pools cannot be addressed.
         return (byte) (_instance.pools.Count - 1);
     }
