@@ -36,7 +36,7 @@ public class DraggableRotate : Shaker, Triggerable {
 
 	private Vector3 clickStartLocation;
 	private float timeHolding;
-	private Vector3 diff;
+	private Vector3 clickPoint;
 	private Vector3 movementBuffer;
 	private float lastRotation;
 	private Node tempNode;
@@ -92,16 +92,16 @@ public class DraggableRotate : Shaker, Triggerable {
 				Ray rayToMouse = Camera.main.ScreenPointToRay(Input.mousePosition);
 				float distance;
 				if (floorPlane.Raycast(rayToMouse, out distance)) {
-					diff = rayToMouse.GetPoint(distance);
+					clickPoint = rayToMouse.GetPoint(distance);
 					float newRotation = 0;
 					if (rotateIn == Vector3.right) {
-						newRotation = Mathf.Atan2(myPos.y + transform.position.y - diff.y, myPos.z + transform.position.z - diff.z);
+						newRotation = Mathf.Atan2(myPos.y + transform.position.y - clickPoint.y, myPos.z + transform.position.z - clickPoint.z);
 					} else if (rotateIn == Vector3.up) {
-						newRotation = Mathf.Atan2(myPos.z + transform.position.z - diff.z, myPos.x + transform.position.x - diff.x);
+						newRotation = Mathf.Atan2(myPos.z + transform.position.z - clickPoint.z, myPos.x + transform.position.x - clickPoint.x);
 					} else if (rotateIn == Vector3.forward) {
 						// Negated: Atan2(y, x) grows with a positive turn about forward, the other
 						// axes' angles with a negative one.
-						newRotation = -Mathf.Atan2(myPos.y + transform.position.y - diff.y, myPos.x + transform.position.x - diff.x);
+						newRotation = -Mathf.Atan2(myPos.y + transform.position.y - clickPoint.y, myPos.x + transform.position.x - clickPoint.x);
 					}
 
 					// This wraps the change into [-π, π] so crossing the Atan2 seam does not spin
