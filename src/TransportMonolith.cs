@@ -26,7 +26,7 @@ public class TransportMonolith : MonoBehaviour
         nodesInTargetWorlds = new Node[targets.Length][];
         for(byte i = 0; i < targets.Length; ++i)
         {
-            nodesInTargetWorlds[i] = ((Component)targets[i]).GetComponentsInChildren<Node>(true);
+            nodesInTargetWorlds[i] = targets[i].GetComponentsInChildren<Node>(true);
         }
 	}
 
@@ -60,7 +60,7 @@ public class TransportMonolith : MonoBehaviour
                     this.tempBlockers[0] = blockers[i];
                     if (foundLight && PortalMonolith.AmIInShadow(this.gameObject, lights, this.tempBlockers, true, true, 0.70710677f, 0.70710677f)) {
                         transformToTransport.parent = targets[i];
-                        RealNormalDraggable rnd = ((Component)transformToTransport).GetComponent<RealNormalDraggable>();
+                        RealNormalDraggable rnd = transformToTransport.GetComponent<RealNormalDraggable>();
                         if (rnd) {
                             rnd.NodeRemoved();
                         }
