@@ -120,7 +120,7 @@ public class RealNormalDraggable : RealDraggable, NodeOccupier {
           myPos = myNode.GetPosition() - transform.position;
           // When both axes are free only the larger offset is shown, so the piece slides in one
           // direction at a time.
-          if(shouldJumpHoriz && shouldJumpVert != false) {
+          if(shouldJumpHoriz && shouldJumpVert) {
             if(Mathf.Abs(clickPoint.x) > Mathf.Abs(clickPoint.z))
               myPos.x += clickPoint.x;
             else

@@ -266,7 +266,7 @@ public class SoundManager : MonoBehaviour
             }
             _instance.sourcesFromPreviousScene = _instance.playingSources;
             // Fresh lists so Update no longer touches the carried-over sources.
-            _instance.playingSources = new List<AudioSource>(4); ;
+            _instance.playingSources = new List<AudioSource>(4);
             _instance.playingVolumes = new List<float>(4);
         }
     }
