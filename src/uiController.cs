@@ -290,7 +290,7 @@ public class uiController : MonoBehaviour
 
     /**
      * Shows a level title card
-     * WARNING: MAY CAUSE ISSUES because it calls HideALlUI()
+     * WARNING: MAY CAUSE ISSUES because it calls HideAllUI()
     */
     public static void ShowTitleCard (int levelNum) {
         if(!_instance) return;
