@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// J20: the draggable pieces, on the started level 2.
+// The draggable pieces, on the started level 2.
 public class DraggableTests : World
 {
 	static readonly Color Grabbed = new Color(1, 0, 0);

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.PostProcessing;
 using Xunit;
 
-// J27 and J28: effects and pools.
+// Effects and pools.
 public class EffectsTests : World
 {
 	[Fact]

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-// J10 to J13: click to walk, the node graph, Walker, Phantom.
+// Click to walk, the node graph, Walker, Phantom.
 public class GridTests : World
 {
 

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-// J1 to J5: level data, settings, loading, a level's life, cutscenes.
+// Level data, settings, loading, a level's life, cutscenes.
 public class LevelFlowTests : World
 {
 	static GlobalController MakeGlobal(TextAsset json = null)

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// J17 to J19: the shadow test, monoliths, lights.
+// The shadow test, monoliths, lights.
 public class LightAndShadowTests : World
 {
 	static GameObject LightAt(Vector3 pos, float range = 10)

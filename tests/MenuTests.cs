@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// J6 to J9: uiController, level select, main menu, UI effects.
+// The uiController, level select, main menu, UI effects.
 public class MenuTests : World
 {
 	static uiController Ui => Opening.ui;

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// J21 and J22: moving objects and the camera.
+// Moving objects and the camera.
 public class MovingTests : World
 {
 	[Fact]

@@ -5,7 +5,7 @@ using UnityEngine.Audio;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-// J23 to J26: SoundManager, MusicManager, FXMachine, ContinuingSound, on level 2's pool.
+// SoundManager, MusicManager, FXMachine, ContinuingSound, on level 2's pool.
 public class SoundTests : World
 {
 	static AudioMixerGroup sfx;

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-// J14 to J16: buttons, TriggeredObject, trigger sources.
+// Buttons, TriggeredObject, trigger sources.
 public class TriggerTests : World
 {
 	static GameObject PlayerObject => Player.GetPlayer().gameObject;
